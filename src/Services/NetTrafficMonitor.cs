@@ -86,7 +86,7 @@ public sealed class NetTrafficMonitor : IDisposable
             Cleanup();
             // Code 5 is ERROR_ACCESS_DENIED; any other nonzero code is reported as a generic
             // error.
-            State = (uint)code == 5 ? NetTrafficState.AccessDenied : NetTrafficState.Error;
+            State = (uint)code == 5 ? NetTrafficState.NeedsPermission : NetTrafficState.Failed;
             Message = (uint)code == 5
                 ? Loc.T("Za spisak po programima Windows traži dozvolu — istu kao za merenje FPS-a.")
                 : Loc.T("Praćenje mreže nije pokrenuto (Windows kod {0}).", code);

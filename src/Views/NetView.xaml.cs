@@ -346,7 +346,7 @@ namespace Lorvavo.Views
 
         private void UpdatePermission()
         {
-            bool blocked = _traffic.State is NetTrafficState.Unauthorized or NetTrafficState.ProviderMissing;
+            bool blocked = _traffic.State is NetTrafficState.NeedsPermission or NetTrafficState.Failed;
             PermissionPanel.Visibility = blocked ? Visibility.Visible : Visibility.Collapsed;
             PermissionText.Text = _traffic.Message;
             // While permission is blocked, the "refreshing" label is cleared because nothing is
