@@ -487,7 +487,7 @@ public static class SystemCheck
 
     // ---------------------------------------------------------------- drajver
 
-    private static CheckResult Driver(List<GpuInfo> gpus)
+    internal static CheckResult Driver(List<GpuInfo> gpus)
     {
         // Prefers the discrete GPU with the most memory, falling back to any GPU, so a lone
         // integrated chip is still checked.
@@ -651,7 +651,7 @@ public static class SystemCheck
     }
 
     /// <summary>Koliko video memorije (VRAM) ima grafička u odnosu na to što igre traže.</summary>
-    private static IEnumerable<CheckResult> VideoMemory(List<GpuInfo> gpus)
+    internal static IEnumerable<CheckResult> VideoMemory(List<GpuInfo> gpus)
     {
         // Only discrete GPUs with a known nonzero memory size are considered. The largest one is
         // judged.
