@@ -209,7 +209,7 @@ public partial class GameModeView : UserControl, IPageView
             ? (own ? Loc.T("Posebna lista za ovu igru je prazna — klikni „Uredi listu…”.")
                 : Loc.T("Lista je prazna — dodaj aplikacije u Background Cleaner-u ili klikni „Uredi listu…”."))
             : Loc.T("{0}: {1}. Pre zatvaranja ćeš videti listu i potvrditi.", own ? Loc.T("Posebna lista") : Loc.T("Opšta lista"), string.Join(", ", keys));
-        bool wm = AppServices.WinGameMode.GetStatus().On;
+        bool wm = AppServices.WinGameMode.GetStatus().Enabled;
         OptWinGmSub.Text = wm ? Loc.T("Trenutno: uključen — ništa neće biti menjano.") : Loc.T("Trenutno: isključen.");
         // Reading power plans can throw; in that case only the hint text changes and the page
         // still loads.
