@@ -14,9 +14,10 @@ public enum AppCategory
     GamingRelated,
     Unknown,
     ActiveGame,
-    Protected
+    Protected,
+    System
 }
 
-public enum Protection { Normal, Warning, NeedsAdmin, Protected }
+public enum Protection { Normal, Warning, NeedsAdmin, Protected, System, Critical }
 
 public enum CloseStatus { Closed, ForceClosed, Partial, NotClosed, NoWindow, Failed, Cancelled, AlreadyClosed, Skipped }

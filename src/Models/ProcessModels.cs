@@ -88,6 +88,8 @@ public sealed class AppGroup : ObservableObject
     /// <summary>Da li je ova grupa trenutno u sačuvanoj „ono što zatvaram” listi (checkbox u dijalogu).</summary>
     public bool InSavedList { get => _inSavedList; set => Set(ref _inSavedList, value); }
     public string CpuText => $"{Cpu:0.0}%";
+    /// <summary>Širina CPU trake na Dashboard-u: 0–100% na traci od 55 px.</summary>
+    public double CpuBarWidth => Math.Clamp(Cpu, 0, 100) * 55 / 100;
 
     public string SubText
     {
@@ -141,6 +143,7 @@ public static class CategoryInfo
         [AppCategory.Unknown] = Make("#4B4B58"),
         [AppCategory.ActiveGame] = Make("#1FAF7F"),
         [AppCategory.Protected] = Make("#2E2E3A"),
+        [AppCategory.System] = Make("#2E2E3A"),
     };
 
     /// <summary>

@@ -440,7 +440,7 @@ public partial class BoostWindow : Window
         // `&&` binds tighter than `or` inside the pattern, so the Path check applies only to
         // Forced. A Closed outcome with a null Path still counts here, and the reopen loop below
         // uses the same test.
-        var reopenable = r.Outcomes.Where(o => o.Status is CloseStatus.Closed or CloseStatus.Forced && o.App.Path != null).ToList();
+        var reopenable = r.Outcomes.Where(o => o.Status is CloseStatus.Closed or CloseStatus.ForceClosed && o.App.Path != null).ToList();
         if (reopenable.Count > 0)
         {
             TertiaryButton.Content = Loc.T("Ponovo otvori zatvorene ({0}) — bez prethodnih tabova/parametara", reopenable.Count);
@@ -457,7 +457,7 @@ public partial class BoostWindow : Window
         // This repeats the test from ShowResults, so the count on the button matches the launches.
         // The confirmation list above uses IsSuccess instead, so the names the user sees can
         // differ from what is started.
-        foreach (var o in _result.Outcomes.Where(o => o.Status is CloseStatus.Closed or CloseStatus.Forced && o.App.Path != null))
+        foreach (var o in _result.Outcomes.Where(o => o.Status is CloseStatus.Closed or CloseStatus.ForceClosed && o.App.Path != null))
         {
             try
             {
