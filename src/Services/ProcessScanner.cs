@@ -21,7 +21,9 @@ public sealed class ProcessScanner
     private long _lastScanTs;
     public ScanResult? Last { get; private set; }
 
-    public async Task<ScanResult> ScanAsync(bool ensureCpuSample = false, CancellationToken ct = default)
+    /// <param name="includeSystem">Sistemski procesi su uvek u rezultatu (klasifikator ih označava kao
+    /// zaštićene, a prikaz ih filtrira); parametar samo imenuje tu želju pozivaoca.</param>
+    public async Task<ScanResult> ScanAsync(bool measure = false, CancellationToken ct = default, bool includeSystem = false)
     {
         // Scans are serialized because the caches and baselines are plain dictionaries shared
         // across calls.
@@ -33,7 +35,7 @@ public sealed class ProcessScanner
                 // The first CPU reading for a process only records a baseline, so if the last scan
                 // is more than 3 s old, a throwaway pass plus a short wait gives real deltas on
                 // the returned scan.
-                if (ensureCpuSample && Stopwatch.GetTimestamp() - _lastScanTs > Stopwatch.Frequency * 3)
+                if (measure && Stopwatch.GetTimestamp() - _lastScanTs > Stopwatch.Frequency * 3)
                 {
                     ScanCore(false);
                     await Task.Delay(900, ct);
