@@ -52,7 +52,7 @@ public sealed class AppCloser
     /// status only after the shared wait.
     /// </summary>
     public async Task<List<CloseOutcome>> CloseGracefullyAsync(
-        IReadOnlyList<AppGroup> apps, IProgress<string>? progress, CancellationToken ct)
+        IReadOnlyList<AppGroup> apps, IProgress<string>? progress = null, CancellationToken ct = default)
     {
         var outcomes = new List<CloseOutcome>();
         var waiting = new List<(CloseOutcome Out, List<ProcInfo> Procs)>();
@@ -173,5 +173,72 @@ public sealed class AppCloser
         }
 
         return outcomes;
+    }
+
+    /// <summary>
+    /// Forsirano zatvaranje, tek posle izričite potvrde korisnika. Gasi se samo proces koji
+    /// IsSameProcess potvrdi (isti PID i isto vreme pokretanja); proces koji se u međuvremenu
+    /// promenio ostaje netaknut. Svaki ishod se menja na mestu: ForceClosed ili Failed, Detail,
+    /// RemainingProcesses. Aplikacija koja nema CanForce se ne dira.
+    /// </summary>
+    public async Task ForceCloseAsync(IReadOnlyList<CloseOutcome> targets, CancellationToken ct = default)
+    {
+        foreach (var outcome in targets)
+        {
+            // A cancel stops before the next app; outcomes not reached keep their status.
+            if (ct.IsCancellationRequested) break;
+            var app = outcome.App;
+            if (!app.CanForce)
+            {
+                outcome.Detail = (outcome.Detail + Loc.T(" Forsirano zatvaranje nije dozvoljeno za ovu aplikaciju.")).Trim();
+                AppServices.Log?.Warn("Forsirano", Loc.T("{0}: odbijeno — nije jasno prepoznata korisnička aplikacija.", app.DisplayName));
+                continue;
+            }
+
+            // Kill and the wait for exit block, so they run off the UI thread.
+            var (remaining, changed, error) = await Task.Run(() => KillConfirmed(app.Processes));
+            outcome.RemainingProcesses = remaining;
+            if (remaining == 0)
+            {
+                outcome.Status = CloseStatus.ForceClosed;
+                outcome.Detail = Loc.T("Forsirano zatvorena (na tvoj zahtev).");
+                AppServices.Log?.Success("Forsirano", Loc.T("{0}: forsirano zatvorena.", app.DisplayName));
+            }
+            else
+            {
+                outcome.Status = CloseStatus.Failed;
+                var why = changed > 0 ? Loc.T("proces se promenio u međuvremenu — nije diran") : error;
+                outcome.Detail = Loc.T("Forsirano zatvaranje nije uspelo za {0} procesa{1}.", remaining, why != null ? " (" + why + ")" : "");
+                AppServices.Log?.Error("Forsirano", app.DisplayName + ": " + outcome.Detail);
+            }
+        }
+    }
+
+    /// <summary>
+    /// Gasi procese grupe koje IsSameProcess potvrdi i čeka do 3 s da nestanu. Vraća koliko ih
+    /// i dalje radi, koliko od njih nije dirano jer se proces promenio, i poslednju grešku.
+    /// </summary>
+    private static (int Remaining, int Changed, string? Error) KillConfirmed(List<ProcInfo> procs)
+    {
+        int remaining = 0, changed = 0;
+        string? error = null;
+        foreach (var p in procs)
+        {
+            Process proc;
+            try { proc = Process.GetProcessById(p.Pid); }
+            catch (ArgumentException) { continue; }   // već ugašen
+            using (proc)
+            {
+                try { if (proc.HasExited) continue; }
+                catch (Win32Exception) { /* ACCESS_DENIED while still running → treat as alive */ }
+                catch (InvalidOperationException) { continue; }
+                if (!IsSameProcess(p, proc)) { remaining++; changed++; continue; }
+                try { proc.Kill(); }
+                catch (InvalidOperationException) { continue; }   // izašao u međuvremenu
+                catch (Exception ex) { remaining++; error = ex.Message; continue; }
+                if (!proc.WaitForExit(3000)) remaining++;
+            }
+        }
+        return (remaining, changed, error);
     }
 }
