@@ -27,11 +27,11 @@ public sealed class OverlaySnapshot
     public string Resolution { get; init; }
     public string GpuName { get; init; }
     public string CpuName { get; init; }
-    public double? PingMs { get; init; }
+    public double? PingMs { get; set; }
     /// <summary>
     /// PingLost is left out of the sample, so the preview shows 0 lost.
     /// </summary>
-    public int PingLost { get; init; }
+    public int PingLost { get; set; }
 
     public static OverlaySnapshot Sample()
     {

@@ -29,7 +29,7 @@ public sealed class OverlayController : IDisposable
     /// <summary>Metrics that are always available.</summary>
     public static readonly MetricId[] FreeMetrics =
     [
-        MetricId.Fps
+        MetricId.CurrentFps
     ];
 
     private readonly Dispatcher _ui;
@@ -119,7 +119,7 @@ public sealed class OverlayController : IDisposable
         {
             // If the game was skipped because both toggles were off, turn capture on now the
             // user has just enabled something that needs it.
-            if (WantCapture(Session) && _capture.State == CaptureState.Idle)
+            if (WantCapture(Session) && _capture.State == CaptureState.Off)
                 StartCapture(allowUac: false);
             // Capture is stopped only when neither the overlay nor reports need it.
             if (!S.Enabled && !ReportsOn) _capture.Stop();
@@ -226,7 +226,7 @@ public sealed class OverlayController : IDisposable
         if (s is null) return;
 
         // No FPS metrics selected => no need to hook the swap chain. Sensors still work.
-        if (!Layout().Metrics.Any(m => m is >= MetricId.Fps and <= MetricId.Frames or >= MetricId.FrameGraph and <= MetricId.FrameTime))
+        if (!Layout().Metrics.Any(m => m is >= MetricId.CurrentFps and <= MetricId.Stutter))
         {
             if (!ReportsOn) return;
             // A report still has to measure frames, or every session is a blank report.
@@ -310,7 +310,7 @@ public sealed class OverlayController : IDisposable
 
     public void LayoutChanged()
     {
-        if (Session is not null && WantCapture(Session) && _capture.State == CaptureState.Idle)
+        if (Session is not null && WantCapture(Session) && _capture.State == CaptureState.Off)
             StartCapture(allowUac: false);
         RebuildWindow();
         UpdateVisibility();
@@ -354,7 +354,7 @@ public sealed class OverlayController : IDisposable
 
         // PIDs get reused, so a finished helper process must not keep answering for this game.
         var want = _tick % 40 == 0 && Session is { } cur && WantCapture(cur) && _capture.Pid == cur.Pid;
-        if (want && (_capture.State == CaptureState.Idle || _capture.State == CaptureState.Failed) && _restarts < 5)
+        if (want && (_capture.State == CaptureState.Off || _capture.State == CaptureState.Failed) && _restarts < 5)
         {
             _restarts++;
             AppServices.Log.Warn("Overlay", Loc.T("Merenje FPS-a se prekinulo dok igra radi — ponovo pokrećem ({0}/5).", _restarts));

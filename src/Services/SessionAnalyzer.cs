@@ -202,7 +202,7 @@ public static class SessionAnalyzer
         if (r.MaxGpuTemp is >= 85)
             r.Findings.Add(new SessionFinding
             {
-                Level = r.MaxGpuTemp >= 92 ? FindingLevel.Critical : FindingLevel.Warning,
+                Level = r.MaxGpuTemp >= 92 ? FindingLevel.Problem : FindingLevel.Warning,
                 Title = Loc.T("Grafička se zagrejala do {0:0} °C", r.MaxGpuTemp),
                 Detail = Loc.T("Na visokoj temperaturi grafička smanjuje takt, pa pada FPS. Očisti prašinu, proveri ventilatore i da li kućište ima dovoljno protoka vazduha.")
             });

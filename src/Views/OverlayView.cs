@@ -329,7 +329,7 @@ public partial class OverlayView : UserControl, IPageView
         CaptureText.Foreground = cap?.State switch
         {
             CaptureState.Running => UiBrushes.Success,
-            CaptureState.NeedsAdmin or CaptureState.Failed or CaptureState.LimitedFramesOnly => UiBrushes.Warning,
+            CaptureState.NeedsPermission or CaptureState.Failed or CaptureState.NoFrames => UiBrushes.Warning,
             _ => UiBrushes.Dim,
         };
 
