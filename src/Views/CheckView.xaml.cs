@@ -299,7 +299,7 @@ public partial class CheckView : UserControl, IPageView
         // Nothing runs unless the user confirms with the primary button. Closing or cancelling the
         // dialog leaves the finding untouched.
         if (MessageDialog.Show(win, r.FixLabel ?? Loc.T("Popravi"), r.Title + "\n\n" + r.Detail,
-                r.FixLabel ?? Loc.T("Popravi"), null, false, null, true) != MessageResult.Primary) return;
+                r.FixLabel ?? Loc.T("Popravi"), null, false, null, true) != DialogChoice.Primary) return;
 
         (bool ok, string msg, Func<(bool, string)>? undo) result;
         // A throwing fix is turned into an ordinary failure with the exception message, so it

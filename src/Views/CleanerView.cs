@@ -191,9 +191,9 @@ public partial class CleanerView : UserControl, IPageView
     private void ClearSaved_Click(object sender, RoutedEventArgs e)
     {
         if (_saved.Count == 0) return;
-        var r = MessageDialog.Show(Window.GetWindow(this), Loc.T("Očisti listu"), Loc.T("Ukloniti sve aplikacije sa liste pre igranja?"), Loc.T("Očisti"), isWarning: true);
+        var r = MessageDialog.Show(Window.GetWindow(this), Loc.T("Očisti listu"), Loc.T("Ukloniti sve aplikacije sa liste pre igranja?"), Loc.T("Očisti"), danger: true);
         // Only the first dialog button confirms. Any other result leaves the list untouched.
-        if (r != MessageDialog.Result.First) return;
+        if (r != DialogChoice.Primary) return;
         AppServices.Settings.Data.PreGameList.Clear();
         AppServices.Settings.Save();
         AppServices.Log.Info(Loc.T("Moja lista"), Loc.T("Lista je očišćena."));

@@ -88,7 +88,7 @@ public partial class MaintenanceView : UserControl, IPageView
         var confirm = MessageDialog.Show(Window.GetWindow(this),
             Loc.T("Obriši privremene fajlove"),
             Loc.T("Biće obrisani privremeni fajlovi stariji od 7 dana (do {0}). Ovi fajlovi ne idu u korpu i ne mogu da se vrate, ali ih aplikacije više ne koriste. Fajlovi u upotrebi se preskaču.", AppGroup.FormatBytes(bytes)),
-            Loc.T("Obriši"), destructive: true, showCancel: true);
+            Loc.T("Obriši"), danger: true, showCancel: true);
         // Only result 0, the delete button, proceeds. Cancel or closing the dialog aborts.
         if (confirm != 0) return;
 
