@@ -340,15 +340,7 @@ public partial class GameModeView : UserControl, IPageView
             CheckFileExists = true,
         };
         if (dlg.ShowDialog(Window.GetWindow(this)) != true) return;
-        string name = System.IO.Path.GetFileNameWithoutExtension(dlg.FileName);
-        try
-        {
-            var vi = System.Diagnostics.FileVersionInfo.GetVersionInfo(dlg.FileName);
-            // The product name replaces the file name only when it is non-blank and shorter than
-            // 60 characters. An unreadable version block keeps the file name.
-            if (!string.IsNullOrWhiteSpace(vi.ProductName) && vi.ProductName.Length < 60) name = vi.ProductName.Trim();
-        }
-        catch { }
+        string name = GameDetector.FriendlyName(dlg.FileName);
         var games = AppServices.Settings.Data.Games;
         // Duplicates are found by full exe path, case-insensitively. Detected games are matched by
         // Id instead.
