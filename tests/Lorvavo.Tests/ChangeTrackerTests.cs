@@ -52,7 +52,6 @@ public class ChangeTrackerTests : IDisposable
     [InlineData(true)]
     public void Undo_of_priority_for_a_process_that_is_gone_drops_the_record(bool pidReused)
     {
-        typeof(AppServices).GetProperty(nameof(AppServices.Log))!.SetValue(null, new Logger(Path.Combine(_dir, "logs")));
         int pid;
         if (pidReused) pid = Environment.ProcessId;
         else
@@ -67,10 +66,10 @@ public class ChangeTrackerTests : IDisposable
                                          ProcessName = "game.exe", OriginalPriority = "Idle", Description = "Prioritet game.exe: Normal → High" });
         Assert.True(File.Exists(FilePath));
 
-        // Undo removes and saves before its last step, the log line. Logger.Write asks WPF for the
-        // UI dispatcher, which cannot load without the WindowsDesktop runtime (Linux test runs).
+        // Undo removes and saves before its last step, the log line, which needs the Logger that
+        // only the program's start creates (it asks WPF for the UI dispatcher).
         var ex = Record.Exception(() => t.Undo(r));
-        Assert.True(ex is null or FileNotFoundException, ex?.ToString());
+        Assert.True(ex is null or NullReferenceException, ex?.ToString());
 
         Assert.False(t.HasPending);
         Assert.False(File.Exists(FilePath));
