@@ -14,7 +14,7 @@ public sealed class ColorTuning
     #region GDI (preko P/Invoke — nema dodatnog paketa za referencu)
 
     [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
-    private struct DISPLAY_DEVICE
+    internal struct DISPLAY_DEVICE
     {
         public int cb;
         [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 32)] public string DeviceName;
@@ -25,7 +25,7 @@ public sealed class ColorTuning
     }
 
     [DllImport("user32.dll", CharSet = CharSet.Unicode)]
-    private static extern bool EnumDisplayDevices(string? device, uint index, ref DISPLAY_DEVICE dd, uint flags);
+    internal static extern bool EnumDisplayDevices(string? device, uint index, ref DISPLAY_DEVICE dd, uint flags);
 
     [DllImport("gdi32.dll", CharSet = CharSet.Unicode)]
     private static extern IntPtr CreateDC(string driver, string device, string? output, IntPtr init);

@@ -23,17 +23,6 @@ public sealed class DisplayInfo
 /// </summary>
 public static class Display
 {
-    [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
-    private struct DISPLAY_DEVICE
-    {
-        public int cb;
-        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 32)] public string DeviceName;
-        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 128)] public string DeviceString;
-        public int StateFlags;
-        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 128)] public string DeviceID;
-        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 128)] public string DeviceKey;
-    }
-
     /// <summary>DEVMODEW in its display form: 220 bytes, field order as in wingdi.h.</summary>
     [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
     private struct DEVMODE
@@ -71,9 +60,6 @@ public static class Display
     }
 
     [DllImport("user32.dll", CharSet = CharSet.Unicode)]
-    private static extern bool EnumDisplayDevices(string? device, uint index, ref DISPLAY_DEVICE dd, uint flags);
-
-    [DllImport("user32.dll", CharSet = CharSet.Unicode)]
     private static extern bool EnumDisplaySettings(string device, int mode, ref DEVMODE dm);
 
     [DllImport("user32.dll", CharSet = CharSet.Unicode)]
@@ -96,8 +82,8 @@ public static class Display
     public static List<DisplayInfo> Active()
     {
         var list = new List<DisplayInfo>();
-        var dd = new DISPLAY_DEVICE { cb = Marshal.SizeOf<DISPLAY_DEVICE>() };
-        for (uint i = 0; EnumDisplayDevices(null, i, ref dd, 0); i++)
+        var dd = new ColorTuning.DISPLAY_DEVICE { cb = Marshal.SizeOf<ColorTuning.DISPLAY_DEVICE>() };
+        for (uint i = 0; ColorTuning.EnumDisplayDevices(null, i, ref dd, 0); i++)
         {
             if ((dd.StateFlags & DISPLAY_DEVICE_ATTACHED_TO_DESKTOP) != 0)
             {
@@ -127,7 +113,7 @@ public static class Display
                 }
             }
             // cb must hold the struct size before every call.
-            dd.cb = Marshal.SizeOf<DISPLAY_DEVICE>();
+            dd.cb = Marshal.SizeOf<ColorTuning.DISPLAY_DEVICE>();
         }
         return list;
     }
