@@ -57,7 +57,7 @@ public class BoostTests
     [Fact]
     public async Task CloseGracefully_AppAlreadyGone_IsAlreadyClosed()
     {
-        using var p = Process.Start(new ProcessStartInfo("true") { UseShellExecute = false })!;
+        using var p = Process.Start(new ProcessStartInfo("sleep", "0.2") { UseShellExecute = false })!;
         var start = p.StartTime;
         p.WaitForExit();
         var app = new AppGroup { Key = "true", DisplayName = "true", Processes = { new ProcInfo { Pid = p.Id, StartTime = start } } };
