@@ -68,8 +68,8 @@ public sealed class GameDetector
         }
         bool wasInForeground = GameInForeground;
         GameInForeground = false;
-        if (ended != null) _ui.Post(_ => SessionEnded?.Invoke(ended.Session), null);
-        if (wasInForeground) _ui.Post(_ => ForegroundChanged?.Invoke(false), null);
+        if (ended != null) _ui.Send(_ => SessionEnded?.Invoke(ended.Session), null);
+        if (wasInForeground) _ui.Send(_ => ForegroundChanged?.Invoke(false), null);
     }
 
     /// <summary>Timer thread: only the Win32 reads; recognition runs on the UI context, where the settings lists live.</summary>
@@ -87,6 +87,7 @@ public sealed class GameDetector
             _ui.Post(_ =>
             {
                 try { Evaluate(fg, pid, path, tracked, alive); }
+                catch (Exception ex) { AppServices.Log.Warn("Overlay", Loc.T("Greška u prepoznavanju igre: ") + ex.Message); }
                 finally { Volatile.Write(ref _busy, 0); }
             }, null);
         }

@@ -110,7 +110,7 @@ public sealed class LiveFrameCapture : IDisposable
         {
             var code = -1;
             try { code = run.Process!.ExitCode; } catch { }
-            var error = run.LastError ?? $"PresentMon (kod {code})";
+            var error = run.LastError ?? Loc.T("PresentMon (kod {0})", code);
             Stop();
             if (!GameAlive(Pid)) Set(CaptureState.Off, Loc.T("Merenje je završeno (igra je zatvorena)."));
             else Set(CaptureState.Failed, Loc.T("Merenje FPS-a nije uspelo: {0}", error));

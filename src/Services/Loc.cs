@@ -562,7 +562,7 @@ public static class Loc
         ["Dostupna je verzija {0}."] = "Version {0} is available.",
         ["Provera nije uspela (nema interneta ili server nije dostupan)."] = "The check failed (no internet or the server is unavailable).",
         ["Preuzeti fajl nije ispravan (SHA-256 se ne poklapa). Fajl je obrisan i ništa nije instalirano."] = "The downloaded file is invalid (SHA-256 doesn't match). The file was deleted and nothing was installed.",
-        ["Prepoznata nova igra: {0} ({1})"] = "New game recognized: {0} ({1})",
+        ["PresentMon (kod {0})"] = "PresentMon (code {0})",
     };
 
     static readonly Dictionary<string, string> EnInsights = new()

@@ -9,7 +9,7 @@ public static class SessionStore
 {
     static readonly JsonSerializerOptions Json = new() { WriteIndented = false };
 
-    static string Dir => Path.Combine(AppServices.DataDir, "sessions");
+    internal static string Dir { get; set; } = Path.Combine(AppServices.DataDir, "sessions");
 
     public static void Save(SessionReport r)
     {

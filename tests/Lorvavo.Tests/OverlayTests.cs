@@ -113,14 +113,12 @@ public class OverlayTests
         Assert.Contains(r.Findings, f => f.Level == FindingLevel.Problem);   // 95 °C
     }
 
-    // SessionStore writes under AppServices.DataDir (LocalApplicationData). The test's reports are
-    // dated in 2000, so they sort oldest and the 30-report cap never removes anyone else's.
     [Fact]
     public void Store_SavesLoadsDeletesAndKeepsThirty()
     {
-        var data = AppServices.DataDir;
-        var dir = Path.Combine(data, "sessions");
-        bool dataExisted = Directory.Exists(data), dirExisted = Directory.Exists(dir);
+        var dir = Path.Combine(Path.GetTempPath(), "lorvavo-sessions-" + Guid.NewGuid().ToString("N"));
+        var saved = SessionStore.Dir;
+        SessionStore.Dir = dir;
         var made = new List<SessionReport>();
         try
         {
@@ -151,9 +149,8 @@ public class OverlayTests
         }
         finally
         {
-            foreach (var r in made) SessionStore.Delete(r);
-            if (!dirExisted && Directory.Exists(dir) && !Directory.EnumerateFileSystemEntries(dir).Any()) Directory.Delete(dir);
-            if (!dataExisted && Directory.Exists(data) && !Directory.EnumerateFileSystemEntries(data).Any()) Directory.Delete(data);
+            SessionStore.Dir = saved;
+            Directory.Delete(dir, recursive: true);
         }
     }
 }
