@@ -39,6 +39,8 @@ public sealed class GpuInfo
                     using var k = root.OpenSubKey(sub);
                     var desc = k?.GetValue("DriverDesc") as string;
                     if (k == null || string.IsNullOrWhiteSpace(desc)) continue; // ključevi bez opisa se preskaču
+                    // Virtual adapters (remote desktop, streaming, USB docks) are not PCI devices.
+                    if (!((k.GetValue("MatchingDeviceId") as string)?.StartsWith(@"pci\", StringComparison.OrdinalIgnoreCase) ?? false)) continue;
                     string name = desc.Trim();
                     ulong mem = ReadSize(k.GetValue("HardwareInformation.qwMemorySize"));
                     if (mem == 0) mem = ReadSize(k.GetValue("HardwareInformation.MemorySize"));

@@ -66,7 +66,7 @@ public sealed class UpdateService
             return new(UpdateCheckState.Failed, Loc.T("Informacije o ažuriranju su neispravne."), null);
 
         var current = AppVersion.TryParse(AppVersion.Text);
-        if (current is not null && latest <= current)
+        if (current is not null && new Version(latest.Major, latest.Minor, latest.Build) <= current)
             return new(UpdateCheckState.UpToDate, Loc.T("Imaš najnoviju verziju ({0}).", AppVersion.Text), null);
         return new(UpdateCheckState.Available, Loc.T("Dostupna je verzija {0}.", latest.ToString(3)), m);
     }

@@ -53,7 +53,7 @@ public class NetTestTests
     }
 
     [Fact]
-    public async Task RunAsyncPingsTheHostsInOrder()
+    public async Task RunAsyncPingsAndReportsProgress()
     {
         var saved = NetTest.Hosts.ToArray();
         try

@@ -64,6 +64,7 @@ public sealed class UpdateTests : IDisposable
 
     [Theory]
     [InlineData("{\"version\":\"{cur}\",\"url\":\"http://127.0.0.1/x.exe\",\"sha256\":\"ab\"}", UpdateCheckState.UpToDate, "Imaš najnoviju verziju ({cur}).")]
+    [InlineData("{\"version\":\"{cur}.0\",\"url\":\"http://127.0.0.1/x.exe\",\"sha256\":\"ab\"}", UpdateCheckState.UpToDate, "Imaš najnoviju verziju ({cur}).")]
     [InlineData("{\"Version\":\"999.1\",\"Date\":\"01.02.2030\",\"Url\":\"http://127.0.0.1/x.exe\",\"Sha256\":\"ab\"}", UpdateCheckState.Available, "Dostupna je verzija 999.1.0.")]
     [InlineData("{\"version\":\"999.1\",\"url\":", UpdateCheckState.Failed, "Informacije o ažuriranju su neispravne.")]
     [InlineData("{\"version\":\"nova\",\"url\":\"http://127.0.0.1/x.exe\",\"sha256\":\"ab\"}", UpdateCheckState.Failed, "Informacije o ažuriranju su neispravne.")]
