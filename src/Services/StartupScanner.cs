@@ -1,24 +1,16 @@
 using System.Text.RegularExpressions;
-using Microsoft.Win32;
 
 namespace Lorvavo.Services;
 
 /// <summary>
 /// Šta se sve pali sa Windows-om, kao skup putanja i imena (bez .exe) za brzo poređenje sa
 /// procesima. Uzima samo uključene stavke: Run ključeve i Startup foldere onako kako ih čita
-/// StartupManager (uz StartupApproved prekidač), plus RunOnce ključeve. Rezultat se kratko pamti,
-/// jer ga traži svako skeniranje procesa.
+/// StartupManager (uz StartupApproved prekidač). Rezultat se kratko pamti, jer ga traži svako
+/// skeniranje procesa.
 /// </summary>
 public sealed class StartupScanner
 {
     private static readonly TimeSpan CacheFor = TimeSpan.FromSeconds(30);
-
-    private static readonly (RegistryKey Hive, string Path)[] RunOnceKeys =
-    {
-        (Registry.CurrentUser, @"Software\Microsoft\Windows\CurrentVersion\RunOnce"),
-        (Registry.LocalMachine, @"Software\Microsoft\Windows\CurrentVersion\RunOnce"),
-        (Registry.LocalMachine, @"Software\WOW6432Node\Microsoft\Windows\CurrentVersion\RunOnce")
-    };
 
     /// <summary>An unquoted command's program ends at the first ".exe" followed by a space or the end.</summary>
     private static readonly Regex UnquotedExe = new(@"^.*?\.exe(?=\s|$)", RegexOptions.IgnoreCase | RegexOptions.CultureInvariant);
@@ -40,27 +32,11 @@ public sealed class StartupScanner
 
             var paths = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
             var names = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
-            void Add(string? exe)
-            {
-                if (string.IsNullOrWhiteSpace(exe)) return;
-                paths.Add(exe);
-                names.Add(Path.GetFileNameWithoutExtension(exe));
-            }
-
             foreach (var e in StartupManager.GetEntries())
-                if (e.Enabled) Add(e.ExePath);
-
-            // RunOnce has no StartupApproved toggle: whatever is there runs at the next sign-in.
-            foreach (var (hive, path) in RunOnceKeys)
             {
-                try
-                {
-                    using var key = hive.OpenSubKey(path);
-                    if (key == null) continue;
-                    foreach (var name in key.GetValueNames())
-                        if (key.GetValue(name) is string cmd) Add(ExtractExe(cmd));
-                }
-                catch { }
+                if (!e.Enabled || string.IsNullOrWhiteSpace(e.ExePath)) continue;
+                paths.Add(e.ExePath);
+                names.Add(Path.GetFileNameWithoutExtension(e.ExePath));
             }
 
             _cached = (paths, names);

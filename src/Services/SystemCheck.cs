@@ -431,7 +431,7 @@ public static class SystemCheck
     private static CheckResult WindowsGameMode()
     {
         // Only the first element of the status tuple is used, as "enabled".
-        bool ok = AppServices.WinGameMode.GetStatus().Item1;
+        bool ok = AppServices.WinGameMode.GetStatus().Enabled;
         if (ok)
             return new CheckResult { Id = "gamemode", Status = CheckStatus.Ok,
                 Title = Loc.T("Windows Game Mode je uključen"),

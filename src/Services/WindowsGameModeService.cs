@@ -93,25 +93,7 @@ public sealed class WindowsGameModeService
     /// <summary>Every display adapter's DriverDesc, joined; the same name is listed once.</summary>
     public static string GpuNames()
     {
-        var names = new List<string>();
-        try
-        {
-            using var root = Registry.LocalMachine.OpenSubKey(
-                @"SYSTEM\CurrentControlSet\Control\Class\{4d36e968-e325-11ce-bfc1-08002be10318}");
-            if (root != null)
-                foreach (var name in root.GetSubKeyNames().Where(n => n.Length == 4 && n.All(char.IsDigit)))
-                {
-                    try
-                    {
-                        using var k = root.OpenSubKey(name);
-                        if (k?.GetValue("DriverDesc") is string desc && desc.Trim().Length > 0
-                            && !names.Contains(desc.Trim(), StringComparer.OrdinalIgnoreCase))
-                            names.Add(desc.Trim());
-                    }
-                    catch { /* oštećen ključ — preskoči */ }
-                }
-        }
-        catch { /* nema pristupa */ }
+        var names = GpuInfo.List().Select(g => g.Name).Distinct(StringComparer.OrdinalIgnoreCase).ToList();
         return names.Count > 0 ? string.Join(", ", names) : Loc.T("nepoznat");
     }
 

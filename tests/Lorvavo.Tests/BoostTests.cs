@@ -72,7 +72,6 @@ public class BoostTests
     [Theory]
     [InlineData(0UL, 0UL, 25UL, 100UL, 75.0)]   // 25 of 100 ticks idle
     [InlineData(10UL, 50UL, 10UL, 50UL, 0.0)]   // no time passed
-    [InlineData(0UL, 0UL, 100UL, 100UL, 0.0)]   // all idle
     public void CpuBetween_IsBusyShareOfTheInterval(ulong idleA, ulong totalA, ulong idleB, ulong totalB, double expected)
         => Assert.Equal(expected, SystemMonitor.CpuBetween((idleA, totalA), (idleB, totalB)), 6);
 

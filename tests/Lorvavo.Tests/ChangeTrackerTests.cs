@@ -56,7 +56,7 @@ public class ChangeTrackerTests : IDisposable
         if (pidReused) pid = Environment.ProcessId;
         else
         {
-            using var gone = Process.Start(new ProcessStartInfo("dotnet", "--version") { RedirectStandardOutput = true })!;
+            using var gone = Process.Start(new ProcessStartInfo("true"))!;
             gone.WaitForExit();
             pid = gone.Id;
         }
