@@ -44,6 +44,7 @@ public partial class MainWindow : Window
     {
         InitializeComponent();
         Loc.Apply(this);
+        WindowLook.Apply(this);
 
         AdminText.Text = Loc.T(AppServices.IsElevated ? "Pokrenuto kao administrator" : "Pokrenuto bez admin prava");
         VersionText.Text = Loc.T("Verzija {0}", AppVersion.Text);
@@ -210,7 +211,10 @@ public partial class MainWindow : Window
         else if (choice == DialogChoice.Secondary)
             AppServices.Log.Warn(Loc.T("Vraćanje"), Loc.T("Izlazak bez vraćanja promena — biće ponuđene pri sledećem pokretanju."));
         else return false;
+        // The answer holds only for the shutdown that follows at once; a restart that failed
+        // leaves the app running, and its later close asks again.
         _exitAnswered = true;
+        Dispatcher.BeginInvoke(() => _exitAnswered = false);
         return true;
     }
 

@@ -93,7 +93,7 @@ public partial class ProView : UserControl, IPageView
         FreeNote.Visibility = AppServices.IsPro ? Visibility.Collapsed : Visibility.Visible;
         // Check, manage and deactivate concern a key stored on this PC.
         LicenseButtons.Visibility = s != null ? Visibility.Visible : Visibility.Collapsed;
-        var pro = lic?.IsPro == true;
+        var pro = AppServices.IsPro;
         ActivateCard.Visibility = pro ? Visibility.Collapsed : Visibility.Visible;
         Plans.Visibility = pro ? Visibility.Collapsed : Visibility.Visible;
         ResetPanel.Visibility = !pro && lic?.LastErrorWasLimit == true ? Visibility.Visible : Visibility.Collapsed;
@@ -141,7 +141,7 @@ public partial class ProView : UserControl, IPageView
         if (AppServices.License is not { } lic) return;
         var choice = MessageDialog.Show(Window.GetWindow(this), Loc.T("Deaktiviraj Pro na ovom računaru"),
             Loc.T("Pro funkcije će se zaključati na ovom računaru, a ključ možeš da aktiviraš na drugom. Pretplata se NE otkazuje — za otkazivanje koristi „Upravljaj pretplatom”."),
-            Loc.T("Deaktiviraj"), Loc.T("Odustani"), danger: true);
+            Loc.T("Deaktiviraj"), danger: true);
         if (choice != DialogChoice.Primary) return;
         DeactivateButton.IsEnabled = false;
         var (ok, message) = await lic.DeactivateAsync();
