@@ -146,6 +146,7 @@ public sealed class OverlayController : IDisposable
         // a no-op.
         if (ReportsOn) _recorder = new SessionRecorder(s);
         _restarts = 0;
+        _userHidden = false;
         _sensorError = _recordError = 0;
         AppServices.Log.Info(Loc.T("Izveštaj igre"), ReportsOn
             ? Loc.T("Snimanje sesije je počelo.")
