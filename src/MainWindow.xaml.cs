@@ -78,8 +78,12 @@ public partial class MainWindow : Window
         // The licence is re-checked with the server at start (at most once a day while valid).
         if (AppServices.License is { } lic) await lic.RefreshAsync();
 
-        if (AppServices.Settings.Data.AutoCheckUpdates && AppServices.Updates.IsConfigured)
+        var settings = AppServices.Settings.Data;
+        if (settings.AutoCheckUpdates && AppServices.Updates.IsConfigured
+            && !(DateTime.UtcNow - settings.LastUpdateCheck < TimeSpan.FromHours(24)))
         {
+            settings.LastUpdateCheck = DateTime.UtcNow;
+            AppServices.Settings.Save();
             var result = await AppServices.Updates.CheckAsync();
             AppServices.Log.Info(Loc.T("Ažuriranje"), result.Message);
             if (result.State == UpdateCheckState.Available && result.Manifest is { } m)

@@ -22,6 +22,8 @@ public sealed class AppSettings
     public bool GmLaunch { get; set; } = true;
     public bool GmAutoRestore { get; set; } = true;
     public bool AutoCheckUpdates { get; set; } = true;
+    /// <summary>When the start-time update check last asked (UTC); it asks at most once a day.</summary>
+    public DateTime? LastUpdateCheck { get; set; }
     public string Language { get; set; } = "sr";
     public string Theme { get; set; } = "dark";
     public OverlaySettings Overlay { get; set; } = new();

@@ -15,12 +15,14 @@ public sealed class SettingsStoreTests : IDisposable
         var store = new SettingsStore(FilePath);
         store.Data.Theme = "light";
         store.Data.Overlay.Hotkey = false;
+        store.Data.LastUpdateCheck = new DateTime(2026, 12, 1, 8, 30, 0, DateTimeKind.Utc);
         store.Save();
 
         var again = new SettingsStore(FilePath);
         again.Load();
         Assert.Equal("light", again.Data.Theme);
         Assert.False(again.Data.Overlay.Hotkey);
+        Assert.Equal(new DateTime(2026, 12, 1, 8, 30, 0, DateTimeKind.Utc), again.Data.LastUpdateCheck);
         Assert.False(File.Exists(FilePath + ".tmp"));
     }
 
