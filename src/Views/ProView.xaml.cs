@@ -15,21 +15,29 @@ public partial class ProView : UserControl, IPageView
 {
     private const string SupportMail = "support@mail.example";
 
-    /// <summary>Rows of the free/Pro table: the feature and whether the free version has it.</summary>
-    private static readonly (string Text, bool Free)[] Rows =
+    /// <summary>Rows of the free/Pro table: the feature, whether the free version has it, and
+    /// whether this build has the feature (its Features flag).</summary>
+    private static readonly (string Text, bool Free, bool Shown)[] Rows =
     {
-        ("Boost, Background Cleaner, Game Mode", true),
-        ("Auto Boost — Game Mode se sam uključi kad igra krene", true),
-        ("FPS test (merenje pre i posle)", true),
-        ("Održavanje i Windows podešavanja", true),
-        ("FPS overlay — trenutni FPS", true),
-        ("Overlay: 1% / 0.1% low, P99, frame time, grafikon, štucanje", false),
-        ("Overlay: GPU/CPU opterećenje, temperatura, takt, VRAM, RAM", false),
-        ("Overlay: API, režim prikaza, rezolucija, modeli hardvera", false),
-        ("Overlay: veličina, boje, providnost, kompaktni prikaz", false),
-        ("Sačuvani rasporedi i raspored po igri", false),
-        ("Color Settings: osvetljenost, kontrast, gama, temperatura, plava svetlost, zasićenost", false),
-        ("Profili boja i automatski profil po igri", false),
+        ("Boost, Background Cleaner, Game Mode", true, true),
+        ("Auto Boost — Game Mode se sam uključi kad igra krene", true, Features.AutoBoost),
+        ("FPS test (merenje pre i posle)", true, true),
+        ("Održavanje i Windows podešavanja", true, true),
+        ("Provera sistema — pronalazi šta ti košta FPS", true, true),
+        ("Net Boost — test veze i ko troši internet", true, Features.NetBoost),
+        ("Izveštaj posle igre — FPS, 1% low i broj štucanja", true, Features.GameReports),
+        ("Kartice za deljenje (FPS test i Net Boost)", true, Features.ShareCards),
+        ("FPS overlay — trenutni FPS", true, true),
+        ("Provera sistema — kako se rešava i popravka jednim klikom", false, true),
+        ("Izveštaj posle igre — šta je izazvalo štucanje, šta ograničava FPS, grafikon i saveti", false, Features.GameReports),
+        ("Overlay: 1% / 0.1% low, P99, frame time, grafikon, štucanje", false, true),
+        ("Overlay: GPU/CPU opterećenje, temperatura, takt, VRAM, RAM", false, true),
+        ("Overlay: ping", false, Features.NetBoost),
+        ("Overlay: API, režim prikaza, rezolucija, modeli hardvera", false, true),
+        ("Overlay: veličina, boje, providnost, kompaktni prikaz", false, true),
+        ("Sačuvani rasporedi i raspored po igri", false, true),
+        ("Color Settings: osvetljenost, kontrast, gama, temperatura, plava svetlost, zasićenost", false, true),
+        ("Profili boja i automatski profil po igri", false, true),
     };
 
     public ProView()
@@ -66,8 +74,8 @@ public partial class ProView : UserControl, IPageView
         Compare.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
         Cell(0, 1, Loc.T("BESPLATNO"), note);
         Cell(0, 2, "PRO", note);
-        // Auto Boost is listed only in the builds that have it.
-        var rows = Rows.Where(f => Features.AutoBoost || !f.Text.StartsWith("Auto Boost")).ToList();
+        // A flagged feature is listed only in the builds that have it.
+        var rows = Rows.Where(f => f.Shown).ToList();
         for (int i = 0; i < rows.Count; i++)
         {
             Compare.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
@@ -81,7 +89,7 @@ public partial class ProView : UserControl, IPageView
     {
         var lic = AppServices.License;
         var s = lic?.State;
-        StatusTitle.Text = lic?.StatusText ?? Loc.T("Besplatna verzija");
+        StatusTitle.Text = StatusNow(lic);
 
         var parts = new List<string>();
         if (!string.IsNullOrEmpty(s?.Plan)) parts.Add(Loc.T("Plan: {0}", s.Plan));
@@ -98,6 +106,11 @@ public partial class ProView : UserControl, IPageView
         Plans.Visibility = pro ? Visibility.Collapsed : Visibility.Visible;
         ResetPanel.Visibility = !pro && lic?.LastErrorWasLimit == true ? Visibility.Visible : Visibility.Collapsed;
     }
+
+    /// <summary>The licence's status, or the free state where Pro is off over a valid licence
+    /// (--as-free).</summary>
+    private static string StatusNow(LicenseService? lic) =>
+        lic is null || lic.IsPro && !AppServices.IsPro ? Loc.T("Besplatna verzija") : lic.StatusText;
 
     private void ShowResult(string message, bool ok)
     {
@@ -132,7 +145,7 @@ public partial class ProView : UserControl, IPageView
         ResultText.Visibility = Visibility.Visible;
         await lic.RefreshAsync(force: true);
         CheckButton.IsEnabled = true;
-        ShowResult(lic.StatusText, lic.IsPro);
+        ShowResult(StatusNow(lic), AppServices.IsPro);
         Refresh();
     }
 
