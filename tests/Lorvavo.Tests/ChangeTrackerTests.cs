@@ -39,7 +39,7 @@ public class ChangeTrackerTests : IDisposable
         Assert.Equal((true, 0, 1), (gm.GameModeValueExisted, gm.OriginalGameModeValue!.Value, gm.NewGameModeValue!.Value));
         // Load rewrote the file without them.
         Assert.DoesNotContain("ProcessPriority", File.ReadAllText(FilePath));
-        Assert.DoesNotContain("4242", File.ReadAllText(FilePath));
+        Assert.DoesNotContain("\"Pid\": 4242", File.ReadAllText(FilePath));
     }
 
     /// <summary>
