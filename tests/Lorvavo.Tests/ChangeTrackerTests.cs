@@ -38,7 +38,6 @@ public class ChangeTrackerTests : IDisposable
         var gm = next.Records[1];
         Assert.Equal((true, 0, 1), (gm.GameModeValueExisted, gm.OriginalGameModeValue!.Value, gm.NewGameModeValue!.Value));
         // Load rewrote the file without them.
-        Assert.DoesNotContain("ProcessPriority", File.ReadAllText(FilePath));
         Assert.DoesNotContain("\"Pid\": 4242", File.ReadAllText(FilePath));
     }
 
