@@ -118,9 +118,9 @@ public static class TempCleaner
     internal static bool IsNamedTemp(string? path)
     {
         if (string.IsNullOrEmpty(path)) return false;
-        // Matching is done per path segment, so "C:\Users\x\AppData\Local\Temp" passes on its
-        // "Temp" segment.
-        return path.Split('\\', StringSplitOptions.RemoveEmptyEntries)
+        // Only the last segment, the folder itself, is matched, so "C:\Users\x\AppData\Local\Temp"
+        // passes on its "Temp" segment while "C:\Users\tempuser\Documents" does not.
+        return path.Split('\\', StringSplitOptions.RemoveEmptyEntries).TakeLast(1)
                    .Any(s => s.StartsWith("temp", StringComparison.OrdinalIgnoreCase) ||
                              s.StartsWith("tmp", StringComparison.OrdinalIgnoreCase) ||
                              s.EndsWith("temp", StringComparison.OrdinalIgnoreCase) ||

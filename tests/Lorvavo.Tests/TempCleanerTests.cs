@@ -56,4 +56,12 @@ public class TempCleanerTests : IDisposable
         Assert.Equal(new CleanResult(0, 0, 0), TempCleaner.Clean(loc));
         Assert.True(File.Exists(old));
     }
+
+    [Fact]
+    public void Only_a_folder_itself_named_like_temp_counts_as_the_users_temp()
+    {
+        Assert.True(TempCleaner.IsNamedTemp(@"C:\Users\bob\AppData\Local\Temp\"));
+        // A temp-like name higher up the path does not make the folder itself a temp folder.
+        Assert.False(TempCleaner.IsNamedTemp(@"C:\Users\tempuser\Documents"));
+    }
 }
