@@ -88,8 +88,8 @@ public partial class DashboardView : IPageView
         Spark.Push(cpu, mem.Percent);
 
         // The GPU sample runs off the UI thread and may outlast a 1 s tick. The busy flag stops
-        // overlapping samples from stacking up; the finally block clears it even when Sample
-        // throws.
+        // overlapping samples from stacking up; a throwing Sample is logged and the finally block
+        // clears the flag, so the process scan below still runs.
         if (_tick % 2 == 0 && !_gpuBusy)
         {
             _gpuBusy = true;
@@ -99,6 +99,7 @@ public partial class DashboardView : IPageView
                 GpuGauge.Value = gpu.Usage;
                 GpuGauge.Caption = !gpu.Available ? Loc.T("nedostupno") : gpu.VramTotal > 0 ? $"VRAM {gpu.VramUsedGb:0.0} / {gpu.VramTotalGb:0} GB" : $"VRAM {gpu.VramUsedGb:0.0} GB";
             }
+            catch (Exception ex) { AppServices.Log.Error("Dashboard", "GPU merenje nije uspelo: " + ex.Message); }
             finally { _gpuBusy = false; }
         }
 
