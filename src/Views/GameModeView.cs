@@ -327,6 +327,7 @@ public partial class GameModeView : UserControl, IPageView
         SaveGames();
         DetectStatus.Text = Loc.T("Dodato novih: {0}.", added) + "  " + string.Join("  ", notes);
         AppServices.Log.Info(Loc.T("Biblioteka"), DetectStatus.Text);
+        SaveProfile();
         RefreshList();
         LoadProfile();
     }
@@ -357,6 +358,9 @@ public partial class GameModeView : UserControl, IPageView
             InstallDir = System.IO.Path.GetDirectoryName(dlg.FileName),
         };
         games.Add(g);
+        // The shown game's edits are saved before the selection moves; RefreshList skips
+        // SelectionChanged, so nothing else would save them.
+        SaveProfile();
         AppServices.Settings.Data.SelectedGameId = g.Id;
         SaveGames();
         AppServices.Log.Info(Loc.T("Biblioteka"), Loc.T("Ručno dodata igra: {0} ({1})", name, dlg.FileName));
