@@ -231,10 +231,10 @@ public sealed class GameModeController : ObservableObject
             // Najpre ponovo otvori apps (računa se kao zatvaranje ove sesije), pa tek onda undo.
             bool reopenedNow = o.ReopenApps && _closedApps.Count > 0;
             if (reopenedNow) ReopenClosedApps();
-            // Without AutoRestore the changes stay recorded and IsActive still becomes false;
-            // StopAndUndo undoes them only while _sessionChanges is non-empty.
+            // Without AutoRestore the changes stay recorded and the session stays active until
+            // STOP / UNDO, so a new activation cannot clear them unrestored.
             if (o.AutoRestore) UndoSession(Loc.T("automatski, nakon zatvaranja igre"), reopenedNow);
-            IsActive = false;
+            if (_sessionChanges.Count == 0) IsActive = false;
         }
         catch (OperationCanceledException) { /* STOP */ }
         catch (Exception ex) { Add(StatusItem.Fail(Loc.T("Greška u praćenju igre"), ex.Message)); }

@@ -149,6 +149,9 @@ public sealed class GpuVendorSensors : IDisposable
                         if (best < 0) best = firstSensor;
                     }
                 }
+                // A native call that throws (an older driver without the PM log entry point) would
+                // otherwise leave the context for the process lifetime.
+                catch { ADL2_Main_Control_Destroy(ctx); throw; }
                 finally { Marshal.FreeHGlobal(infos); }
             }
 

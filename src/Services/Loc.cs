@@ -165,15 +165,15 @@ public static class Loc
         // Only tooltips set to a plain string are translated. A ToolTip object or other element
         // assigned as the tooltip is not a string, so it is skipped. Tooltip elements are also not
         // logical children, so the walk does not reach them either. Assigning the property
-        // replaces any local value. Every FrameworkElement is checked, whichever text case matched
-        // above.
-        if (d is FrameworkElement fe && fe.ToolTip is string tip)
+        // replaces any local value, so a bound tooltip is left alone. Every FrameworkElement is
+        // checked, whichever text case matched above.
+        if (d is FrameworkElement fe && fe.ToolTip is string tip && !BindingOperations.IsDataBound(fe, FrameworkElement.ToolTipProperty))
             fe.ToolTip = T(tip);
 
         // The title is translated as one key, so a title composed at runtime, such as one with a
         // version number appended, only matches if exactly that string is in a dictionary. An
-        // empty title is skipped.
-        if (d is Window w && !string.IsNullOrEmpty(w.Title))
+        // empty or bound title is skipped.
+        if (d is Window w && !string.IsNullOrEmpty(w.Title) && !BindingOperations.IsDataBound(w, Window.TitleProperty))
             w.Title = T(w.Title);
 
         // GetChildren returns plain objects, and strings among them are skipped by the

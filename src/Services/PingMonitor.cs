@@ -71,7 +71,8 @@ public sealed class PingMonitor : IDisposable
                 var reply = await _ping.SendPingAsync(NetTest.Hosts[0], 900);
                 if (reply.Status == IPStatus.Success)
                 {
-                    LastMs = reply.RoundtripTime;
+                    // A reply that lands after Stop leaves the cleared value alone.
+                    if (Running) LastMs = reply.RoundtripTime;
                     ok = true;
                 }
             }

@@ -166,6 +166,7 @@ public static class SessionAnalyzer
                 Level = FindingLevel.Info, Title = r.Bottleneck,
                 Detail = refreshHz is > 0 && hit < refreshHz
                     ? Loc.T("Tvoj monitor može {0} Hz. Ako želiš više FPS-a, podigni limit u igri na {0} ili ga isključi.", refreshHz)
+                    : r.AvgGpu is null ? ""
                     : Loc.T("Grafička nije punom snagom ({0:0}%) — ima rezerve. Ovo je dobro: igra je stabilna i troši manje struje.", r.AvgGpu.GetValueOrDefault()),
             });
             // Returning here skips the GPU-bound and CPU-bound findings. Between 75% and 92% GPU
@@ -212,7 +213,8 @@ public static class SessionAnalyzer
         if (r.MaxVramPct is >= 95)
             r.Findings.Add(new SessionFinding { Level = FindingLevel.Warning, Title = Loc.T("Video memorija je bila puna ({0:0}%)", r.MaxVramPct), Detail = Loc.T("Kad VRAM ponestane, igra štuca dok prebacuje teksture. Smanji kvalitet tekstura za jedan stepen.") });
 
-        if (r.AvgPing != null && r.PingLossPct != null)
+        // A session whose every probe was lost has no average ping but is still reported.
+        if (r.PingLossPct != null)
         {
             // A connection is flagged when loss is at least 1% or the average ping is at least 80
             // ms.
@@ -220,7 +222,7 @@ public static class SessionAnalyzer
             r.Findings.Add(new SessionFinding
             {
                 Level = bad ? FindingLevel.Warning : FindingLevel.Good,
-                Title = bad ? Loc.T("Veza je imala problema: ping {0:0} ms, gubitak {1:0.#}%", r.AvgPing, r.PingLossPct) : Loc.T("Internet veza je bila stabilna (ping {0:0} ms)", r.AvgPing),
+                Title = bad ? Loc.T("Veza je imala problema: ping {0:0} ms, gubitak {1:0.#}%", (object?)r.AvgPing ?? "—", r.PingLossPct) : Loc.T("Internet veza je bila stabilna (ping {0:0} ms)", r.AvgPing),
                 Detail = bad ? Loc.T("Lag i „teleportovanje” u igri dolaze od mreže, ne od računara. Otvori Net Boost da vidiš šta troši internet.") : ""
             });
         }

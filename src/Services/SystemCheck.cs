@@ -172,12 +172,13 @@ public static class SystemCheck
         }
         else
         {
+            // An unknown configured speed is neither shown as 0 MT/s nor claimed to be full speed.
             list.Add(new CheckResult
             {
                 Id = "ram-speed",
-                Status = CheckStatus.Ok,
-                Title = Loc.T("RAM radi na {0} MT/s", speed),
-                Detail = rated > 0 ? Loc.T("{0} {1:0} GB — puna brzina pločica.", type, totalGb) : Loc.T("{0} {1:0} GB.", type, totalGb)
+                Status = speed > 0 ? CheckStatus.Ok : CheckStatus.Info,
+                Title = speed > 0 ? Loc.T("RAM radi na {0} MT/s", speed) : Loc.T("RAM: {0:0} GB", totalGb),
+                Detail = rated > 0 && speed > 0 ? Loc.T("{0} {1:0} GB — puna brzina pločica.", type, totalGb) : Loc.T("{0} {1:0} GB.", type, totalGb)
             });
         }
 

@@ -69,9 +69,10 @@ public partial class CheckView : UserControl, IPageView
             var results = DemoSource?.Invoke()
                  ?? await Task.Run(SystemCheck.Run);
             _results = results;
-            // Fixed-state belongs to the previous result set, so it is reset whenever fresh
-            // results arrive.
+            // Fixed-state and its undo hooks belong to the previous result set, so they are reset
+            // whenever fresh results arrive.
             _fixed.Clear();
+            _undo.Clear();
 
             var bad = _results.Count(r => r.Status == CheckStatus.Problem);
             var warn = _results.Count(r => r.Status == CheckStatus.Warning);

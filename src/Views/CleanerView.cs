@@ -49,7 +49,7 @@ public partial class CleanerView : UserControl, IPageView
             _saved.Add(k);
         SavedEmpty.Visibility = _saved.Count == 0 ? Visibility.Visible : Visibility.Collapsed;
         // Refreshes the "on list" mark on the current groups without waiting for a rescan.
-        foreach (var g in _groups) g.InSavedList = _saved.Contains(g.Key);
+        foreach (var g in _groups) g.InSavedList = _saved.Contains(g.Key, StringComparer.OrdinalIgnoreCase);
     }
 
     private async Task RescanAsync()
@@ -172,7 +172,7 @@ public partial class CleanerView : UserControl, IPageView
     {
         // Only groups that can be closed are selected. Saved apps that are not running are simply
         // left out.
-        foreach (var g in _groups) g.IsSelected = g.Selectable && _saved.Contains(g.Key);
+        foreach (var g in _groups) g.IsSelected = g.Selectable && _saved.Contains(g.Key, StringComparer.OrdinalIgnoreCase);
         if (!_groups.Any(g => g.IsSelected))
             MessageDialog.Show(Window.GetWindow(this), Loc.T("Nijedna aplikacija sa liste ne radi"), Loc.T("Aplikacije sa tvoje liste trenutno nisu pokrenute (ili nemaju prozor koji može normalno da se zatvori)."), Loc.T("U redu"));
     }

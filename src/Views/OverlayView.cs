@@ -766,7 +766,7 @@ public partial class OverlayView : UserControl, IPageView
             // prompt surfaces as Win32Exception below. S-1-5-32-559 is the well-known SID of the
             // built-in Performance Log Users group, used instead of the group name, which can
             // differ by system language. An existing membership counts as success (exit 0).
-            var p = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(
+            using var p = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(
                 "powershell.exe",
                 "-NoProfile -ExecutionPolicy Bypass -WindowStyle Hidden -Command \"" +
                 "try { Add-LocalGroupMember -SID 'S-1-5-32-559' -Member '" + sid + "' -ErrorAction Stop; exit 0 } " +

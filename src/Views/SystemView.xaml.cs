@@ -49,6 +49,8 @@ public partial class SystemView : UserControl, IPageView
             var plans = AppServices.Power.GetPlans();
             PowerActive.Text = Loc.T("Aktivan: {0}", AppServices.Power.NameOf(active));
             _selectedPlan = active;
+            // Enabled again after a read that failed on an earlier refresh.
+            ApplyPlan.IsEnabled = true;
 
             foreach (var plan in plans)
             {
