@@ -3,7 +3,7 @@ using Lorvavo.Models;
 namespace Lorvavo.Services;
 
 /// <summary>
-/// Poznate aplikacije: matiranje po imenu procesa + verifikacija izdavača (M8).
+/// Poznate aplikacije: matiranje po imenu procesa + verifikacija izdavača.
 /// Ime SAMO nije dovoljno — "chrome.exe" može biti malver, pa se mora poklopiti i
 /// potpisnik. Lista je namerno konzervativna: nepoznato ostaje zaštićeno.
 /// </summary>

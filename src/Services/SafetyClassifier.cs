@@ -6,8 +6,8 @@ using Lorvavo.Models;
 namespace Lorvavo.Services;
 
 /// <summary>
-/// Razvrstavanje jedne aplikacije: zaštita ima prednost nad svim (M1), zatim anti-cheat
-/// guard (M1 dopuna), zatim verifikovano prepoznavanje (M8), pa detaljne zone.
+/// Razvrstavanje jedne aplikacije: zaštita ima prednost nad svim, zatim anti-cheat
+/// guard, zatim verifikovano prepoznavanje, pa detaljne zone.
 /// Sve oslonjeno na .NET; nema P/Invoke.
 /// </summary>
 public sealed class SafetyClassifier
@@ -123,7 +123,7 @@ public sealed class SafetyClassifier
         // name is replaced below.
         app.DisplayName = known?.Name ?? FriendlyName(app, name);
 
-        // [2] Bezuslovna pravila.
+        // Bezuslovna pravila.
         if (procs.Any(p => p.Pid == _myPid)) { Protect(app, Loc.T("LORVAVO (ova aplikacija)")); return; }
         // PIDs 0 and 4 are the Idle and System processes.
         if (procs.Any(p => p.Pid <= 4)) { Protect(app, Loc.T("Jezgro Windowsa")); return; }
@@ -151,7 +151,7 @@ public sealed class SafetyClassifier
         // The game is marked protected, but Selectable and CanForce are left unchanged, unlike in
         // Protect.
         if (isLibraryGame(app.Path))
-        {   // [2] Aktivna igra iz biblioteke — nikad Auto Close.
+        {   // Aktivna igra iz biblioteke — nikad Auto Close.
             app.Category = AppCategory.ActiveGame;
             app.Protection = Protection.Protected;
             app.Reason = Loc.T("Igra iz tvoje biblioteke");
@@ -167,7 +167,7 @@ public sealed class SafetyClassifier
             return;
         }
 
-        // [8] Verifikovano prepoznavanje: ime + izdavač.
+        // Verifikovano prepoznavanje: ime + izdavač.
         if (known != null)
         {
             // A recognized name with the wrong publisher is not trusted. It is left untouched with
@@ -223,7 +223,7 @@ public sealed class SafetyClassifier
             return;
         }
 
-        // [7] Microsoft pozadinska bez prozora — pod zaštitom.
+        // Microsoft pozadinska bez prozora — pod zaštitom.
         if (company.Contains("microsoft") && !app.HasWindow)
         { Protect(app, Loc.T("Microsoft pozadinska komponenta")); return; }
 
