@@ -1,6 +1,5 @@
 using System.Text.Json.Serialization;
 using System.Windows.Media;
-using Lorvavo.Controls;
 using Lorvavo.Services;
 
 namespace Lorvavo.Models;

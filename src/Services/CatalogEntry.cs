@@ -1,4 +1,3 @@
-using System.Text.Json.Serialization;
 using Lorvavo.Models;
 
 namespace Lorvavo.Services;

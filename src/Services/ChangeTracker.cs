@@ -1,7 +1,6 @@
 using System.Diagnostics;
 using System.IO;
 using System.Text.Json;
-using Lorvavo.Models;
 
 namespace Lorvavo.Services;
 

@@ -1,6 +1,4 @@
-using Lorvavo.Native;
 using System.Collections.Generic;
-using static Lorvavo.Native.NativeMethods;
 
 namespace Lorvavo.Services;
 

@@ -1,5 +1,4 @@
 using Lorvavo.Models;
-using Lorvavo.Windows;
 
 namespace Lorvavo.Services;
 

@@ -1,7 +1,3 @@
-using System.Windows;
-using System.Windows.Media.Animation;
-using System.Windows.Controls;
-using System.Windows.Controls.Primitives;
 using System.IO;
 namespace Lorvavo.Services;
 

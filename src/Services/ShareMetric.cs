@@ -1,9 +1,3 @@
-using System.Windows;
-using System.Windows.Controls;
-using System.Windows.Media.Animation;
-using System.Windows.Controls.Primitives;
-using Microsoft.Win32;
-using Lorvavo.Services;
 namespace Lorvavo.Services;
 
 // One row of the image's table: a value before and after, with an optional change and whether

@@ -1,5 +1,4 @@
 using System.Runtime.InteropServices;
-using Lorvavo.Native;
 using static Lorvavo.Native.NativeMethods;
 namespace Lorvavo.Services;
 /// <summary>

@@ -7,7 +7,6 @@ using System.Windows.Controls;
 using System.Windows.Threading;
 using Lorvavo.Models;
 using Lorvavo.Services;
-using Lorvavo.Views;
 using Lorvavo.Windows;
 
 namespace Lorvavo.Views;
