@@ -67,7 +67,7 @@ public static class Loc
     internal static List<string> BadTranslations() =>
         new[] { En, EnOverlay, EnNet, EnInsights }
             .SelectMany(d => d)
-            .Where(kv => mq(kv.Key) != mq(kv.Value))
+            .Where(kv => PlaceholderNumbers(kv.Key) != PlaceholderNumbers(kv.Value))
             .Select(kv => kv.Key)
             .ToList();
 
@@ -1008,7 +1008,7 @@ public static class Loc
     };
 
     // Skup brojeva oznaka {n} u tekstu, sortiran i bez ponavljanja.
-    internal static string mq(string s) =>
+    internal static string PlaceholderNumbers(string s) =>
         string.Join(",", Regex.Matches(s, @"\{(\d+)")
             .Select(m => m.Groups[1].Value)
             .Distinct()

@@ -80,7 +80,7 @@ public sealed class OverlayController : IDisposable
     public event Action<GameSession>? GameStarted;
     public event Action<GameSession>? GameEnded;
 
-    private static Lorvavo.Models.OverlaySettings S => AppServices.Settings.Data.Overlay;
+    private static OverlaySettings S => AppServices.Settings.Data.Overlay;
 
     public OverlayController(Dispatcher ui)
     {
@@ -226,7 +226,7 @@ public sealed class OverlayController : IDisposable
         var s = Session;
         if (s is null) return;
 
-        // No FPS metrics selected => no need to hook the swap chain. Sensors still work.
+        // No FPS metrics selected => no need to start frame capture. Sensors still work.
         if (!Layout().Metrics.Any(m => m is >= MetricId.CurrentFps and <= MetricId.Stutter))
         {
             if (!ReportsOn) return;
@@ -364,7 +364,7 @@ public sealed class OverlayController : IDisposable
 
         var sensors = _sensors;
         // Even ticks, so 500 ms.
-        var slow = _tick % 2 == 0;                       // every 500 ms
+        var slow = _tick % 2 == 0;
 
         // Reading the counter is the only heavy part; do it every tick so the low-FPS
         // buckets stay complete, but only push the result to the UI twice a second.
@@ -402,7 +402,7 @@ public sealed class OverlayController : IDisposable
         if (slow) Updated?.Invoke();
 
         // Every 8 ticks, 2 s, to regain topmost if the game took it.
-        if (_tick % 8 == 0) _window?.KeepOnTop();        // every 2 s
+        if (_tick % 8 == 0) _window?.KeepOnTop();
     }
 
     // -------------------------------------------------------- sensors (1 Hz)
@@ -525,8 +525,8 @@ public sealed class OverlayController : IDisposable
         // Current state is cloned before applying, so the restore is not altered by the game's
         // profile.
         _colorBeforeGame = (tuning.Applied?.Clone(), tuning.AppliedName);
-        var (ok, applied) = tuning.Apply(values, profile);
-        AppServices.Log.Info(Loc.T("Color Settings"), Loc.T("Profil boja za {0}: {1}", s.Name, applied));
+        var (_, message) = tuning.Apply(values, profile);
+        AppServices.Log.Info(Loc.T("Color Settings"), Loc.T("Profil boja za {0}: {1}", s.Name, message));
     }
 
     private void RestoreGameColor()

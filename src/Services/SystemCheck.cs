@@ -4,7 +4,7 @@ using Microsoft.Win32;
 namespace Lorvavo.Services;
 
 /// <summary>
-/// Provera zdravlja Windows-a za igranje. Svaki palac: šta je problem, zašto
+/// Provera zdravlja Windows-a za igranje. Svaki nalaz: šta je problem, zašto
 /// igri smeta, i — gde je bezbedno — dugme za rešavanje.
 /// </summary>
 public static class SystemCheck
@@ -30,12 +30,12 @@ public static class SystemCheck
         // GPU list and power state are read once and shared by several checks. These two calls are
         // outside Safe, so an exception here escapes Run.
         var gpus = GpuInfo.List();
-        var kind = PowerInfo.Get();
+        var power = PowerInfo.Get();
 
-        Safe(() => results.AddRange(Displays(gpus, kind.IsLaptop)));
+        Safe(() => results.AddRange(Displays(gpus, power.IsLaptop)));
         Safe(() => results.AddRange(Memory()));
-        Safe(() => results.AddRange(Power(kind)));
-        Safe(() => results.AddRange(HybridGraphics(gpus, kind.IsLaptop)));
+        Safe(() => results.AddRange(Power(power)));
+        Safe(() => results.AddRange(HybridGraphics(gpus, power.IsLaptop)));
         Safe(() => results.Add(GameBarCapture()));
         Safe(() => results.Add(WindowsGameMode()));
         Safe(() => results.Add(Driver(gpus)));
@@ -324,15 +324,14 @@ public static class SystemCheck
             yield break;
         }
 
-        var pick = misrouted;
         yield return new CheckResult
         {
             Id = "hybrid",
             Status = CheckStatus.Problem,
-            Title = Loc.T("{0} igara može da se pokrene na slabijoj, integrisanoj grafici", pick.Count),
-            Detail = Loc.T("Laptop ima dve grafike. Windows za ove igre nema pravilo, pa ponekad bira štedljivu ({0}) umesto {1}: {2}", gpus.First(g => g.Integrated).Name, gpus.First(g => !g.Integrated).Name, string.Join(", ", pick.Select(Path.GetFileName))),
+            Title = Loc.T("{0} igara može da se pokrene na slabijoj, integrisanoj grafici", misrouted.Count),
+            Detail = Loc.T("Laptop ima dve grafike. Windows za ove igre nema pravilo, pa ponekad bira štedljivu ({0}) umesto {1}: {2}", gpus.First(g => g.Integrated).Name, gpus.First(g => !g.Integrated).Name, string.Join(", ", misrouted.Select(Path.GetFileName))),
             FixLabel = Loc.T("Postavi „Visoke performanse”"),
-            Fix = () => SetGpuPreference(pick),
+            Fix = () => SetGpuPreference(misrouted),
             LinkLabel = Loc.T("Podešavanja grafike"),
             Link = "ms-settings:display-advancedgraphics"
         };
@@ -431,9 +430,9 @@ public static class SystemCheck
 
     private static CheckResult WindowsGameMode()
     {
-        // Only the first element of the status tuple is used, as "enabled".
-        bool ok = AppServices.WinGameMode.GetStatus().Enabled;
-        if (ok)
+        // Only Enabled of the status tuple is used.
+        bool enabled = AppServices.WinGameMode.GetStatus().Enabled;
+        if (enabled)
             return new CheckResult { Id = "gamemode", Status = CheckStatus.Ok,
                 Title = Loc.T("Windows Game Mode je uključen"),
                 Detail = Loc.T("Windows daje prednost igri dok je u prvom planu.") };
@@ -687,9 +686,9 @@ public static class SystemCheck
 
     private static CheckResult Startup()
     {
-        int count = AppServices.Startup.Get().Item2.Count;
+        int count = AppServices.Startup.Get().Names.Count;
         // Ten or more startup entries are reported as Info only, never as a warning. Only the
-        // count of the second tuple element is used.
+        // count of Names is used.
         if (count >= 10)
             return new CheckResult
             {
