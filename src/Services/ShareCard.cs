@@ -69,11 +69,11 @@ public static class ShareCard
             try { Clipboard.SetImage(bmp); onClipboard = true; } catch { }
 
             AppServices.Log.Success(Loc.T("Kartica"), Loc.T("Sačuvana: {0}", path));
-            // Index 0 is the first button, "open folder"; any other answer just closes the dialog.
+            // Primary is the first button, "open folder"; any other answer just closes the dialog.
             if (Lorvavo.Windows.MessageDialog.Show(owner, Loc.T("Kartica je spremna"),
                     (onClipboard ? Loc.T("Kopirana je — samo je nalepi (Ctrl+V) u Discord, TikTok ili Instagram.") + "\n\n" : "")
                     + Loc.T("Sačuvana je i ovde:") + "\n" + path,
-                    Loc.T("Otvori folder"), Loc.T("U redu")) == 0)
+                    Loc.T("Otvori folder"), Loc.T("U redu")) == Lorvavo.Windows.DialogChoice.Primary)
             {
                 // The path is quoted inside /select so a folder with spaces still points explorer
                 // at the saved file.

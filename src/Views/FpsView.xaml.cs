@@ -241,10 +241,10 @@ public partial class FpsView : UserControl, IPageView
     private void ClearHistory_Click(object sender, RoutedEventArgs e)
     {
         if (_history.Count == 0) return;
-        // Clearing goes ahead only when the dialog returns 0, the "Obriši" button.
+        // Clearing goes ahead only when the dialog returns Primary, the "Obriši" button.
         if (MessageDialog.Show(Window.GetWindow(this), Loc.T("Obriši istoriju"),
                 Loc.T("Obrisati sva FPS merenja iz istorije?"),
-                Loc.T("Obriši"), secondary: null, danger: true) != 0)
+                Loc.T("Obriši"), secondary: null, danger: true) != DialogChoice.Primary)
             return;
         _history.Clear();
         FpsService.SaveHistory(_history);

@@ -69,11 +69,11 @@ public partial class GameModeView : UserControl, IPageView
                     : Loc.T("Aplikacije se ne zatvaraju (lista je prazna ili opcija nije izabrana)."),
                 Loc.T("Igre sa posebnim podešavanjima koriste svoja podešavanja."),
             };
-            // Any result other than 0 counts as a refusal; the box is unchecked under _loading and
+            // Any result other than Primary counts as a refusal; the box is unchecked under _loading and
             // the setting stays off.
             if (MessageDialog.Show(Window.GetWindow(this), Loc.T("Uključi Auto Boost"),
                     Loc.T("Svaki put kad Lorvavo prepozna igru, Game Mode će se sam pokrenuti sa podešavanjima ispod. Aplikacije dobijaju normalan zahtev za zatvaranje, kao klik na X — nesačuvan rad se ne gubi i ništa se ne gasi na silu. Kad zatvoriš igru, privremene promene se vraćaju."),
-                    Loc.T("Uključi Auto Boost"), lines: lines, dontRemember: true) != 0)
+                    Loc.T("Uključi Auto Boost"), lines: lines, dontRemember: true) != DialogChoice.Primary)
             {
                 _loading = true;
                 OptAutoBoost.IsChecked = false;

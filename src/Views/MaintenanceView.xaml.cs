@@ -89,8 +89,8 @@ public partial class MaintenanceView : UserControl, IPageView
             Loc.T("Obriši privremene fajlove"),
             Loc.T("Biće obrisani privremeni fajlovi stariji od 7 dana (do {0}). Ovi fajlovi ne idu u korpu i ne mogu da se vrate, ali ih aplikacije više ne koriste. Fajlovi u upotrebi se preskaču.", AppGroup.FormatBytes(bytes)),
             Loc.T("Obriši"), danger: true, showCancel: true);
-        // Only result 0, the delete button, proceeds. Cancel or closing the dialog aborts.
-        if (confirm != 0) return;
+        // Only Primary, the delete button, proceeds. Cancel or closing the dialog aborts.
+        if (confirm != DialogChoice.Primary) return;
 
         ScanTempButton.IsEnabled = false;
         CleanTempButton.IsEnabled = false;

@@ -738,7 +738,7 @@ public partial class OverlayView : UserControl, IPageView
     /// effect after the next logon.
     public static void GrantPerfLogPermission(Window? owner)
     {
-        // Any result other than 0 (the confirm button) cancels before anything runs.
+        // Any result other than Primary (the confirm button) cancels before anything runs.
         if (MessageDialog.Show(
                 owner,
                 Loc.T("Dozvola za merenje FPS-a"),
@@ -751,7 +751,7 @@ public partial class OverlayView : UserControl, IPageView
                     Loc.T("Ne daje administratorska prava i ne menja ništa drugo."),
                     Loc.T("Poništavanje: Computer Management → Local Users and Groups → Groups → Performance Log Users → ukloni svoj nalog."),
                 },
-                true) != 0)
+                true) != DialogChoice.Primary)
             return;
 
         var sid = System.Security.Principal.WindowsIdentity.GetCurrent().User?.Value;

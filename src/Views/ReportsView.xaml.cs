@@ -322,10 +322,10 @@ public partial class ReportsView : UserControl, IPageView
     {
         if (_current == null) return;
         var win = Window.GetWindow(this);
-        // A return value of 0 means the delete button was chosen. Any other result, including
+        // Primary means the delete button was chosen. Any other result, including
         // closing the dialog, cancels the deletion.
         if (MessageDialog.Show(win, Loc.T("Obriši izveštaj"), _current.ListText,
-                Loc.T("Obriši"), null, false, null, true) != 0)
+                Loc.T("Obriši"), null, false, null, true) != DialogChoice.Primary)
             return;
         SessionStore.Delete(_current);
         // _current is cleared before OnShown, so the selection falls back to the first remaining

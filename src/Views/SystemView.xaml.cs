@@ -165,9 +165,9 @@ public partial class SystemView : UserControl, IPageView
             lang == "en" ? "Lorvavo must restart to switch the language." : "Lorvavo mora ponovo da se pokrene da bi promenio jezik.",
             lang == "en" ? "Restart now" : "Pokreni ponovo",
             lang == "en" ? "Later" : "Kasnije");
-        // Choice 0 is the first button, "Restart now". The new language takes effect only after
+        // Primary is the first button, "Restart now". The new language takes effect only after
         // the restart.
-        if (choice == 0) ((App)Application.Current).Restart();
+        if (choice == DialogChoice.Primary) ((App)Application.Current).Restart();
     }
 
     private void GmToggle_Click(object sender, RoutedEventArgs e)
@@ -210,7 +210,7 @@ public partial class SystemView : UserControl, IPageView
             Loc.T("Windows će prikazati UAC upit. Lorvavo će se zatvoriti i ponovo otvoriti sa admin pravima. Zaštita sistemskih procesa ostaje ista."),
             Loc.T("Nastavi"), danger: true);
         // Any answer other than the first button cancels, and the app is left running unelevated.
-        if (choice != 0) return;
+        if (choice != DialogChoice.Primary) return;
         ((App)Application.Current).RestartAsAdmin();
     }
 }

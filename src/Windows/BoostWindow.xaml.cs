@@ -263,7 +263,7 @@ public partial class BoostWindow : Window
             selected.Count > 0
                 ? Loc.T("Ovim aplikacijama biće poslat normalan zahtev za zatvaranje. Nesačuvan rad neće biti izgubljen — aplikacija će te pitati da ga sačuvaš. Sistemski i zaštićeni procesi se ne diraju.")
                 : Loc.T("Biće primenjene samo izabrane Windows radnje."),
-            Loc.T("Potvrdi i zatvori"), null, false, lines, true) == 0;
+            Loc.T("Potvrdi i zatvori"), null, false, lines, true) == DialogChoice.Primary;
         if (!go) return;
 
         _working = true;
@@ -327,9 +327,8 @@ public partial class BoostWindow : Window
         ClosingProgress.Value = 80;
         _working = false;
 
-        // `&&` binds tighter than `or` inside the pattern, so the CanForce check joins only the
-        // NoWindow branch. As written, NotClosed and Partial outcomes reach the force list whether
-        // or not the app can be forced.
+        // Apps that resisted the polite close (NotClosed, Partial or NoWindow) reach the force list
+        // only when they can be forced.
         var resisting = outcomes.Where(o => o.Status is CloseStatus.NotClosed or CloseStatus.Partial or CloseStatus.NoWindow && o.App.CanForce).ToList();
         // A cancel during the polite close skips the force step and goes straight to measuring,
         // even when some apps resisted.
@@ -353,7 +352,7 @@ public partial class BoostWindow : Window
 
         bool go = MessageDialog.Show(this, Loc.T("Forsirano zatvaranje"),
             Loc.T("Izabrane aplikacije biće odmah ugašene. Sav nesačuvan rad u njima biće izgubljen. Da li si siguran?"),
-            Loc.T("Da, forsiraj"), null, true, targets.Select(c => c.App.DisplayName), true) == 0;
+            Loc.T("Da, forsiraj"), null, true, targets.Select(c => c.App.DisplayName), true) == DialogChoice.Primary;
         if (!go) return;
 
         _working = true;
@@ -435,8 +434,7 @@ public partial class BoostWindow : Window
         ResultList.ItemsSource = r.Outcomes;
         SystemActionList.ItemsSource = r.SystemActions;
 
-        // `&&` binds tighter than `or` inside the pattern, so the Path check applies only to
-        // Forced. A Closed outcome with a null Path still counts here, and the reopen loop below
+        // Closed and force-closed apps with a known path can be reopened; the reopen loop below
         // uses the same test.
         var reopenable = r.Outcomes.Where(o => o.Status is CloseStatus.Closed or CloseStatus.ForceClosed && o.App.Path != null).ToList();
         if (reopenable.Count > 0)
@@ -451,7 +449,7 @@ public partial class BoostWindow : Window
         if (_result == null) return;
         if (MessageDialog.Show(this, Loc.T("Ponovo otvori aplikacije"),
                 Loc.T("Lorvavo pokreće samo .exe fajl aplikacije. Ne čuva otvorene tabove, dokumente ni parametre sa kojima je aplikacija bila pokrenuta — neke aplikacije same vraćaju prethodnu sesiju, neke ne."),
-                Loc.T("Otvori"), null, false, _result.Outcomes.Where(o => o.IsSuccess && o.App.Path != null).Select(o => o.App.DisplayName), true) != 0) return;
+                Loc.T("Otvori"), null, false, _result.Outcomes.Where(o => o.IsSuccess && o.App.Path != null).Select(o => o.App.DisplayName), true) != DialogChoice.Primary) return;
         // This repeats the test from ShowResults, so the count on the button matches the launches.
         // The confirmation list above uses IsSuccess instead, so the names the user sees can
         // differ from what is started.
