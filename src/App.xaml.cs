@@ -40,7 +40,6 @@ public partial class App : System.Windows.Application
 
         // UI-test mode skips the single-instance mutex and the global error handlers, and logs
         // start-up timings measured from process start.
-        UiTest = e.Args.Contains("--uitest");
         if (UiTest)
         {
             // merenje trajanja pokretanja (početak procesa -> glavni prozor prikazan), svakim pokretanjem
@@ -54,16 +53,16 @@ public partial class App : System.Windows.Application
             var initMs = Ms();
             var testSplash = e.Args.Contains("--with-splash") ? global::Lorvavo.Windows.StartupSplash.Show(Services.ThemeManager.IsLight) : null;
             var splashMs = Ms();
-            var work = new MainWindow();
-            MainWindow = work;
+            var testWindow = new MainWindow();
+            MainWindow = testWindow;
             var createMs = Ms();
             if (testSplash != null) await testSplash.Finished;
-            work.Show();
+            testWindow.Show();
             testSplash?.Close();
             if (e.Args.Contains("--demo-report"))
             {
                 var s = Services.SessionStore.Load().FirstOrDefault();
-                if (s != null) work.ShowReportBanner(s);
+                if (s != null) testWindow.ShowReportBanner(s);
             }
             Services.AppServices.Log.Info("UiTest", $"vreme: init gotov {initMs:0} ms, splash prikazan {splashMs:0} ms, glavni prozor napravljen {createMs:0} ms, prikazan {Ms():0} ms");
             return;

@@ -30,7 +30,7 @@ public partial class MainWindow : Window
     /// </summary>
     private readonly Dictionary<string, UserControl> _pages = new();
     private string? _currentKey;
-    private HwndSource? _hwnd;
+    private HwndSource? _hwndSource;
     private bool _hotkeyOn;
     /// <summary>
     /// Set once the exit question was answered, so the Closing that follows a restart does not ask
@@ -230,7 +230,7 @@ public partial class MainWindow : Window
 
     private void OnClosed(object? sender, EventArgs e)
     {
-        if (_hwnd != null && _hotkeyOn) UnregisterHotKey(_hwnd.Handle, HotkeyId);
+        if (_hwndSource != null && _hotkeyOn) UnregisterHotKey(_hwndSource.Handle, HotkeyId);
         // Dispose saves the report of a game that is still running.
         AppServices.Overlay?.Dispose();
         AppServices.Overlay = null;
@@ -276,26 +276,26 @@ public partial class MainWindow : Window
     protected override void OnSourceInitialized(EventArgs e)
     {
         base.OnSourceInitialized(e);
-        _hwnd = HwndSource.FromHwnd(new WindowInteropHelper(this).Handle);
-        _hwnd.AddHook(WndProc);
+        _hwndSource = HwndSource.FromHwnd(new WindowInteropHelper(this).Handle);
+        _hwndSource.AddHook(WndProc);
         UpdateHotkey();
     }
 
     /// <summary>Registers or drops the global Ctrl+Alt+O hotkey to match the overlay setting.</summary>
     public void UpdateHotkey()
     {
-        if (_hwnd == null) return;
+        if (_hwndSource == null) return;
         var want = AppServices.Settings.Data.Overlay.Hotkey;
         if (want == _hotkeyOn) return;
         if (want)
         {
-            _hotkeyOn = RegisterHotKey(_hwnd.Handle, HotkeyId, MOD_CONTROL | MOD_ALT | MOD_NOREPEAT, VK_O);
+            _hotkeyOn = RegisterHotKey(_hwndSource.Handle, HotkeyId, MOD_CONTROL | MOD_ALT | MOD_NOREPEAT, VK_O);
             if (!_hotkeyOn)
                 AppServices.Log.Warn("Overlay", Loc.T("Prečica Ctrl+Alt+O je zauzeta od strane drugog programa — overlay sakrij/prikaži iz aplikacije."));
         }
         else
         {
-            UnregisterHotKey(_hwnd.Handle, HotkeyId);
+            UnregisterHotKey(_hwndSource.Handle, HotkeyId);
             _hotkeyOn = false;
         }
     }

@@ -26,12 +26,12 @@ public partial class FpsView : UserControl, IPageView
         {
             // Below 900 px the right column collapses and the compare card moves under the setup
             // card. The margins drop the 8 px gap between the two cards.
-            bool wide = ActualWidth < 900;
-            RightCol.Width = wide ? new GridLength(0) : new GridLength(1, GridUnitType.Star);
-            Grid.SetColumn(CompareCard, wide ? 0 : 1);
-            Grid.SetRow(CompareCard, wide ? 1 : 0);
-            SetupCard.Margin = wide ? new Thickness(0, 0, 0, 16) : new Thickness(0, 0, 8, 16);
-            CompareCard.Margin = wide ? new Thickness(0, 0, 0, 16) : new Thickness(8, 0, 0, 16);
+            bool narrow = ActualWidth < 900;
+            RightCol.Width = narrow ? new GridLength(0) : new GridLength(1, GridUnitType.Star);
+            Grid.SetColumn(CompareCard, narrow ? 0 : 1);
+            Grid.SetRow(CompareCard, narrow ? 1 : 0);
+            SetupCard.Margin = narrow ? new Thickness(0, 0, 0, 16) : new Thickness(0, 0, 8, 16);
+            CompareCard.Margin = narrow ? new Thickness(0, 0, 0, 16) : new Thickness(8, 0, 0, 16);
         };
         ShowHistory();
     }

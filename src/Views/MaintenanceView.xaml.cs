@@ -27,8 +27,7 @@ public partial class MaintenanceView : UserControl, IPageView
     {
         // Enumerating startup entries runs on a worker thread. The assignments after the await run
         // back on the UI thread.
-        var entries = await Task.Run(StartupManager.GetEntries);
-        _startup = entries;
+        _startup = await Task.Run(StartupManager.GetEntries);
         StartupList.ItemsSource = _startup;
         UpdateStartupSummary();
     }

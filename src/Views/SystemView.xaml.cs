@@ -33,8 +33,8 @@ public partial class SystemView : UserControl, IPageView
     private void Refresh()
     {
         // --- Game Mode status ---
-        var (enabled, isDefault) = AppServices.WinGameMode.GetStatus();
-        GmStatus.Text = enabled ? (isDefault ? Loc.T("Uključen") : Loc.T("Uključen (podrazumevano)")) : Loc.T("Isključen");
+        var (enabled, isExplicit) = AppServices.WinGameMode.GetStatus();
+        GmStatus.Text = enabled ? (isExplicit ? Loc.T("Uključen") : Loc.T("Uključen (podrazumevano)")) : Loc.T("Isključen");
         GmDot.Fill = enabled ? UiBrushes.Success : UiBrushes.Warning;
         GmToggle.Content = enabled ? Loc.T("Isključi") : Loc.T("Uključi");
         GmToggle.Style = (Style)FindResource(enabled ? "BtnSecondary" : "BtnPrimary");
@@ -57,12 +57,12 @@ public partial class SystemView : UserControl, IPageView
                 var rb = new RadioButton
                 {
                     GroupName = "plans",
-                    IsChecked = active is Guid a && plan.Id == a,
+                    IsChecked = plan.Id == active,
                     Margin = new Thickness(0, 0, 0, 8),
                     Cursor = System.Windows.Input.Cursors.Hand,
                 };
                 var stack = new StackPanel { Margin = new Thickness(6, 0, 0, 0) };
-                stack.Children.Add(new TextBlock { Text = plan.Name + (active is { } aa && plan.Id == aa ? Loc.T("   (aktivan)") : ""), FontWeight = FontWeights.SemiBold });
+                stack.Children.Add(new TextBlock { Text = plan.Name + (plan.Id == active ? Loc.T("   (aktivan)") : ""), FontWeight = FontWeights.SemiBold });
                 stack.Children.Add(ThemeManager.Dyn(new TextBlock { Text = plan.KindText, FontSize = 11.5 }, TextBlock.ForegroundProperty, "TextMute"));
                 rb.Content = stack;
                 // Copy the id into a local so each handler keeps its own plan's value.
@@ -76,7 +76,7 @@ public partial class SystemView : UserControl, IPageView
             var hasHigh = plans.Any(p => p.Id == PowerPlanService.HighPerformance);
             // The Balanced note appears only when Balanced is active. The High performance
             // sentence depends on whether that plan exists at all.
-            PowerHint.Text = (active is { } ac && ac == PowerPlanService.Balanced ? Loc.T("Balanced je dobar izbor za većinu modernih procesora (Windows i proizvođači CPU-a ga preporučuju). ") : "")
+            PowerHint.Text = (active == PowerPlanService.Balanced ? Loc.T("Balanced je dobar izbor za većinu modernih procesora (Windows i proizvođači CPU-a ga preporučuju). ") : "")
                 + (hasHigh ? Loc.T("High performance može malo da smanji kašnjenje uz veću potrošnju struje i toplotu. Lorvavo ne forsira promenu.")
                             : Loc.T("High performance plan ne postoji na ovom sistemu. Lorvavo ne pravi nove planove."));
         }
@@ -96,14 +96,14 @@ public partial class SystemView : UserControl, IPageView
         AdminButton.Visibility = AppServices.IsElevated ? Visibility.Collapsed : Visibility.Visible;
 
         // --- Updates ---
-        _loadingAutoCheck = true;
+        _loadingSettings = true;
         // The flag set above stops the AutoCheck and language handlers from saving or prompting
         // while these controls are filled in from settings.
         VersionText.Text = "LORVAVO  v" + AppVersion.Text;
         AutoCheck.IsChecked = AppServices.Settings.Data.AutoCheckUpdates;
         LangSr.IsChecked = !Loc.English;
         LangEn.IsChecked = Loc.English;
-        _loadingAutoCheck = false;
+        _loadingSettings = false;
 
         // A status from an earlier check is kept across refreshes. The placeholder is shown only
         // while the status is still empty.
@@ -117,12 +117,12 @@ public partial class SystemView : UserControl, IPageView
         }
     }
 
-    private bool _loadingAutoCheck;
+    private bool _loadingSettings;
 
     private void AutoCheck_Changed(object sender, RoutedEventArgs e)
     {
         // Ignore changes made by Refresh; only user clicks are saved.
-        if (_loadingAutoCheck) return;
+        if (_loadingSettings) return;
         AppServices.Settings.Data.AutoCheckUpdates = AutoCheck.IsChecked == true;
         AppServices.Settings.Save();
     }
@@ -151,7 +151,7 @@ public partial class SystemView : UserControl, IPageView
     {
         // Both radio buttons raise Checked, including when Refresh sets them, so the load flag has
         // to be tested first.
-        if (_loadingAutoCheck) return;
+        if (_loadingSettings) return;
         var lang = LangEn.IsChecked == true ? "en" : "sr";
         // Re-selecting the current language saves nothing and shows no restart prompt.
         if (lang == AppServices.Settings.Data.Language) return;

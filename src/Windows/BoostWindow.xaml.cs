@@ -212,8 +212,8 @@ public partial class BoostWindow : Window
             }
             catch (Exception ex) { AppServices.Log.Warn(Loc.T("Power plan"), Loc.T("Čitanje power planova nije uspelo: ") + ex.Message); }
 
-            var (gmOk, _) = AppServices.WinGameMode.GetStatus();
-            _offerGameMode = !gmOk;
+            var (gmEnabled, _) = AppServices.WinGameMode.GetStatus();
+            _offerGameMode = !gmEnabled;
         }
 
         ChkPower.Visibility = _offerPower ? Visibility.Visible : Visibility.Collapsed;

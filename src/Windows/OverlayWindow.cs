@@ -19,7 +19,7 @@ public sealed class OverlayWindow : Window
 
     private readonly OverlayPanel _panel = new();
     private OverlayPosition _position;
-    private nint _game;
+    private nint _gameHwnd;
 
     public OverlayWindow()
     {
@@ -57,7 +57,7 @@ public sealed class OverlayWindow : Window
     /// <summary>Shows the overlay on the monitor of the game window (0 = the overlay's own monitor).</summary>
     public void ShowOver(nint gameHwnd)
     {
-        _game = gameHwnd;
+        _gameHwnd = gameHwnd;
         if (!IsVisible) Show();
         Place();
         KeepOnTop();
@@ -76,7 +76,7 @@ public sealed class OverlayWindow : Window
         var h = new WindowInteropHelper(this).Handle;
         if (h == 0) return;
         var info = new MONITORINFO { cbSize = Marshal.SizeOf<MONITORINFO>() };
-        if (!GetMonitorInfo(MonitorFromWindow(_game != 0 ? _game : h, MONITOR_DEFAULTTONEAREST), ref info)) return;
+        if (!GetMonitorInfo(MonitorFromWindow(_gameHwnd != 0 ? _gameHwnd : h, MONITOR_DEFAULTTONEAREST), ref info)) return;
         var r = info.rcMonitor;
         var dpi = VisualTreeHelper.GetDpi(this);
         int w = (int)Math.Ceiling(ActualWidth * dpi.DpiScaleX), ht = (int)Math.Ceiling(ActualHeight * dpi.DpiScaleY);

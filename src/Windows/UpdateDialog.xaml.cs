@@ -90,7 +90,7 @@ public partial class UpdateDialog : Window
         // Pre gašenja aplikacije vraćamo sve izmene koje još nisu poništene.
         if (AppServices.Changes.HasPending)
             foreach (var r in AppServices.Changes.UndoAll())
-                AppServices.Log.Info(Loc.T("Ažuriranje"), Loc.T("Pre ažuriranja: {0} — {1}", r.Item1.Description, r.Item3));
+                AppServices.Log.Info(Loc.T("Ažuriranje"), Loc.T("Pre ažuriranja: {0} — {1}", r.Record.Description, r.Message));
 
         // Pending changes are already undone at this point, so a failed launch leaves the tool
         // without them.
