@@ -66,9 +66,8 @@ public partial class CheckView : UserControl, IPageView
             // A non-null DemoSource result replaces the real audit entirely. If the delegate
             // returns null, the code falls through to SystemCheck.Run on a worker thread, so the
             // UI thread stays free while the audit runs.
-            var results = DemoSource?.Invoke()
+            _results = DemoSource?.Invoke()
                  ?? await Task.Run(SystemCheck.Run);
-            _results = results;
             // Fixed-state and its undo hooks belong to the previous result set, so they are reset
             // whenever fresh results arrive.
             _fixed.Clear();
@@ -247,7 +246,7 @@ public partial class CheckView : UserControl, IPageView
 
     private Border Wrap(CheckResult r, StackPanel body, bool isFixed, string glyph, Brush brush)
     {
-        var grid = new DockPanel();
+        var row = new DockPanel();
         var icon = new Border
         {
             Width = 38, Height = 38, CornerRadius = new CornerRadius(10), Margin = new Thickness(0, 0, 14, 0),
@@ -255,8 +254,8 @@ public partial class CheckView : UserControl, IPageView
             Child = new TextBlock { Text = glyph, Style = (Style)FindResource("Icon"), Foreground = brush, FontSize = 17, HorizontalAlignment = HorizontalAlignment.Center, VerticalAlignment = VerticalAlignment.Center },
         };
         DockPanel.SetDock(icon, Dock.Left);
-        grid.Children.Add(icon);
-        grid.Children.Add(body);
+        row.Children.Add(icon);
+        row.Children.Add(body);
 
         return new Border
         {
@@ -264,7 +263,7 @@ public partial class CheckView : UserControl, IPageView
             Padding = new Thickness(18, 16, 18, 16),
             Margin = new Thickness(0, 0, 0, 12),
             BorderBrush = isFixed ? UiBrushes.Success : (Brush)FindResource("Border"),
-            Child = grid,
+            Child = row,
         };
     }
 

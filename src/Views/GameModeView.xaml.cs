@@ -62,7 +62,7 @@ public partial class GameModeView : UserControl, IPageView
             // Uključenje: korisnik još jednom vidi šta se dešava pre nego što tako postane default.
             SaveProfile();
             var pre = AppServices.Settings.Data.PreGameList;
-            var lines = new System.Collections.Generic.List<string>
+            var lines = new List<string>
             {
                 pre.Count > 0 && AppServices.Settings.Data.GmCloseList
                     ? Loc.T("Zatvara se (opšta lista): {0}", string.Join(", ", pre))

@@ -45,7 +45,7 @@ namespace Lorvavo.Views
         private bool _shown;
 
         // Tekuća brzina adaptera kao prosek poslednjih pet odbiraka.
-        private readonly Queue<(long Down, long Up, double Sec)> _adapter = new Queue<(long, long, double)>();
+        private readonly Queue<(long Down, long Up, double Sec)> _adapterSamples = new Queue<(long, long, double)>();
         private double _downTotal, _upTotal;
 
         public NetView()
@@ -130,16 +130,16 @@ namespace Lorvavo.Views
             {
                 // Math.Max(0, …) keeps a counter that resets or drops from adding a negative
                 // sample.
-                _adapter.Enqueue((Math.Max(0, _conn.BytesReceived - prev.BytesReceived),
+                _adapterSamples.Enqueue((Math.Max(0, _conn.BytesReceived - prev.BytesReceived),
                                   Math.Max(0, _conn.BytesSent - prev.BytesSent), sec));
-                while (_adapter.Count > 5) _adapter.Dequeue();
+                while (_adapterSamples.Count > 5) _adapterSamples.Dequeue();
                 // The average is weighted by time, not by sample count. For example, 3 MB over 1 s
                 // plus 1 MB over 3 s gives 4 MB / 4 s = 1 MB/s, not 2 MB/s.
-                double total = _adapter.Sum(a => a.Sec);
-                _downTotal = _adapter.Sum(a => a.Down) / total;
-                _upTotal = _adapter.Sum(a => a.Up) / total;
+                double total = _adapterSamples.Sum(a => a.Sec);
+                _downTotal = _adapterSamples.Sum(a => a.Down) / total;
+                _upTotal = _adapterSamples.Sum(a => a.Up) / total;
             }
-            else _adapter.Clear();
+            else _adapterSamples.Clear();
             ShowConnection();
 
             // ---- koji program troši ----
@@ -167,13 +167,13 @@ namespace Lorvavo.Views
                     perKey[key] = (cur.D + d, cur.U + u);
                 }
 
-                foreach (var (key, dn) in perKey)
+                foreach (var (key, delta) in perKey)
                 {
                     // A new key needs at least 2048 bytes in one sample to get a row. A row that
                     // already exists always gets its sample, so its rate can drop without the row
                     // vanishing.
-                    if (_byKey.ContainsKey(key) || dn.D + dn.U >= 2048)  // ispod 2 KB — šum
-                        Row(key).Add(dn.D, dn.U, sec);
+                    if (_byKey.ContainsKey(key) || delta.D + delta.U >= 2048)  // ispod 2 KB — šum
+                        Row(key).Add(delta.D, delta.U, sec);
                 }
                 // Programi koji u ovom odbirku nisu imali saobraćaj: brojač mora da
                 // upiše nulu, inače stara brzina ostane zapisana zauvek.

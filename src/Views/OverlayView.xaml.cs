@@ -131,7 +131,7 @@ public partial class OverlayView : UserControl, IPageView
         // save or mark the preset Custom. It is cleared before RebuildPreview.
         _loading = true;
         var layout = S.Layout;
-        // Must run before the checkboxes are filled, because line 327 reads the IsEnabled it sets.
+        // Must run before the checkboxes are filled, because the loop below reads the IsEnabled it sets.
         ApplyProLock();
         EnableSwitch.IsChecked = S.Enabled;
         HideFgCheck.IsChecked = S.HideWhenNotForeground;
@@ -415,7 +415,7 @@ public partial class OverlayView : UserControl, IPageView
         return m switch
         {
             MetricId.CpuTemp => false,
-            MetricId.GpuTemp or MetricId.GpuClock => OverlayController.GpuSensorInfo.Item1,
+            MetricId.GpuTemp or MetricId.GpuClock => OverlayController.GpuSensorInfo.Available,
             _ => true,
         };
     }
@@ -628,7 +628,7 @@ public partial class OverlayView : UserControl, IPageView
             DockPanel.SetDock(remove, Dock.Right);
             row.Children.Add(remove);
 
-            var grid = new StackPanel();
+            var body = new StackPanel();
             var titleRow = new StackPanel { Orientation = Orientation.Horizontal };
             titleRow.Children.Add(new TextBlock { Text = game.Name, FontWeight = FontWeights.SemiBold, FontSize = 14.5 });
             var chip = new Border { Style = (Style)FindResource("Chip") };
@@ -638,8 +638,8 @@ public partial class OverlayView : UserControl, IPageView
                 Style = (Style)FindResource("ChipText"),
             };
             titleRow.Children.Add(chip);
-            grid.Children.Add(titleRow);
-            grid.Children.Add(new TextBlock
+            body.Children.Add(titleRow);
+            body.Children.Add(new TextBlock
             {
                 Text = game.ExePath,
                 Style = (Style)FindResource("Note"),
@@ -677,8 +677,8 @@ public partial class OverlayView : UserControl, IPageView
             };
             panel.Children.Add(colorCombo);
 
-            grid.Children.Add(panel);
-            row.Children.Add(grid);
+            body.Children.Add(panel);
+            row.Children.Add(body);
             card.Child = row;
             GamesPanel.Children.Add(card);
         }
