@@ -155,10 +155,10 @@ public sealed class ColorTuning
         }
         else ClearSaturation();
 
-        bool appliedSomeThing = ramped > 0 || sat;
+        bool appliedSomething = ramped > 0 || sat;
         // The profile counts as failed only when a ramp was needed and neither a ramp nor
         // saturation took effect.
-        if (v.NeedsRamp && !appliedSomeThing)
+        if (v.NeedsRamp && !appliedSomething)
         {
             Reset();
             string fail = Loc.T("Profil „{0}” nije primenjen.", name) + " " + string.Join(" ", msgs);

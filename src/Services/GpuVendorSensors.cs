@@ -124,29 +124,29 @@ public sealed class GpuVendorSensors : IDisposable
                     for (int i = 0; i < count; i++) Marshal.WriteInt32(infos + i * AdapterInfoSize, AdapterInfoSize); // iSize
                     if (ADL2_Adapter_AdapterInfo_Get(ctx, infos, AdapterInfoSize * count) == 0)
                     {
-                        int firstSensor = -1;
+                        int firstWithSensor = -1;
                         for (int k = 0; k < count; k++)
                         {
                             // ADLAdapterInfo: iSize(4) iAdapterIndex(4) strUDID(256) iBusNumber/iDeviceNumber/iFunctionNumber/iVendorID(16) strAdapterName(256)…
                             var info = infos + k * AdapterInfoSize;
-                            int off = Marshal.ReadInt32(info, 4);
+                            int adapterIndex = Marshal.ReadInt32(info, 4);
                             // The offset 280 is 4+4+256+16, the start of strAdapterName in the
                             // layout above.
                             string name = Marshal.PtrToStringAnsi(info + 280) ?? "";
 
-                            if (ADL2_Adapter_Active_Get(ctx, off, out int isActive) != 0 || isActive == 0) continue;
-                            if (!HasTemperature(ctx, off)) continue;
+                            if (ADL2_Adapter_Active_Get(ctx, adapterIndex, out int isActive) != 0 || isActive == 0) continue;
+                            if (!HasTemperature(ctx, adapterIndex)) continue;
 
-                            if (firstSensor < 0) firstSensor = off;
+                            if (firstWithSensor < 0) firstWithSensor = adapterIndex;
                             // A name match wins at once; otherwise the first active adapter with a
                             // temperature sensor is used.
                             if (preferredName != null && name.Trim().Equals(preferredName.Trim(), StringComparison.OrdinalIgnoreCase))
                             {
-                                best = off;
+                                best = adapterIndex;
                                 break;
                             }
                         }
-                        if (best < 0) best = firstSensor;
+                        if (best < 0) best = firstWithSensor;
                     }
                 }
                 // A native call that throws (an older driver without the PM log entry point) would

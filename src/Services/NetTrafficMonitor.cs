@@ -64,7 +64,7 @@ public sealed class NetTrafficMonitor : IDisposable
             _logfile = Marshal.AllocHGlobal(LogfileSize);
             for (var i = 0; i < LogfileSize; i++) Marshal.WriteByte(_logfile, i, 0);
             Marshal.WriteIntPtr(_logfile, 8, _loggerName);
-            Marshal.WriteInt32(_logfile, 28, (int)0x10000100);
+            Marshal.WriteInt32(_logfile, 28, 0x10000100);
             Marshal.WriteIntPtr(_logfile, LogfileSize - 24, Marshal.GetFunctionPointerForDelegate(_callback));
             _trace = OpenTraceW(_logfile);
             // OpenTraceW is declared with SetLastError, so the failure code is read from there.
@@ -86,8 +86,8 @@ public sealed class NetTrafficMonitor : IDisposable
             Cleanup();
             // Code 5 is ERROR_ACCESS_DENIED; any other nonzero code is reported as a generic
             // error.
-            State = (uint)code == 5 ? NetTrafficState.NeedsPermission : NetTrafficState.Failed;
-            Message = (uint)code == 5
+            State = code == 5 ? NetTrafficState.NeedsPermission : NetTrafficState.Failed;
+            Message = code == 5
                 ? Loc.T("Za spisak po programima Windows traži dozvolu — istu kao za merenje FPS-a.")
                 : Loc.T("Praćenje mreže nije pokrenuto (Windows kod {0}).", code);
             return;
@@ -228,7 +228,7 @@ public sealed class NetTrafficMonitor : IDisposable
         {
             // A pid that is not present yet starts from the default (0, 0).
             _bytes.TryGetValue(pid, out var v);
-            _bytes[pid] = (v.Item1 + down, v.Item2 + up);
+            _bytes[pid] = (v.Down + down, v.Up + up);
         }
     }
 

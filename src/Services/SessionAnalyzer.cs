@@ -203,7 +203,7 @@ public static class SessionAnalyzer
                 Title = Loc.T("Grafička se zagrejala do {0:0} °C", r.MaxGpuTemp),
                 Detail = Loc.T("Na visokoj temperaturi grafička smanjuje takt, pa pada FPS. Očisti prašinu, proveri ventilatore i da li kućište ima dovoljno protoka vazduha.")
             });
-        else if (r.MaxGpuTemp is { } t)
+        else if (r.MaxGpuTemp is not null)
             r.Findings.Add(new SessionFinding { Level = FindingLevel.Good, Title = Loc.T("Temperatura grafičke u redu (najviše {0:0} °C)", r.MaxGpuTemp), Detail = "" });
 
         if (r.MaxVramPct is >= 95)
@@ -263,7 +263,7 @@ public static class SessionAnalyzer
     {
         // Only the file name is kept and the extension is dropped, so "C:\…\Discord.exe" maps to
         // "discord".
-        var n = Path.GetFileNameWithoutExtension(exe) is { } b ? b : exe;
+        var n = Path.GetFileNameWithoutExtension(exe) ?? exe;
         return n.ToLowerInvariant() switch
         {
             "msmpeng" => "Windows Defender",

@@ -21,7 +21,7 @@ public sealed record ShareLine(bool Good, string Text);
 /// </summary>
 public sealed class ShareCardData
 {
-    /// <summary>Small label above the kind, eg. "GAMING RECAP" / "LOGGED RUNS".</summary>
+    /// <summary>Small label above the title, eg. "GAMING RECAP" / "LOGGED RUNS".</summary>
     public string Kind { get; init; } = "";
     /// <summary>The headline, large.</summary>
     public string Title { get; init; } = "";
