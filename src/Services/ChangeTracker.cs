@@ -13,12 +13,12 @@ namespace Lorvavo.Services;
 /// </summary>
 public sealed class ChangeTracker
 {
+    private readonly string _path;
+    private readonly List<ChangeRecord> _records = new();
     /// <summary>
     /// Guards _records only. Disk writes and the Changed event run outside the lock, so handlers
     /// never run while it is held.
     /// </summary>
-    private readonly string _path;
-    private readonly List<ChangeRecord> _records = new();
     private readonly object _lock = new();
 
     public event Action? Changed;
@@ -113,7 +113,7 @@ public sealed class ChangeTracker
     /// <summary>Vraća jednu promenu. Ako je u međuvremenu promenjena i ručno, ne dira da vrati preko.</summary>
     public (bool Ok, string Message) Undo(ChangeRecord r)
     {
-        (bool, string) result;
+        (bool Ok, string Message) result;
         try
         {
             switch (r.Kind)
@@ -164,13 +164,13 @@ public sealed class ChangeTracker
 
         // Only a successful undo removes the record. A failed one stays pending, both in memory
         // and on disk.
-        if (result.Item1)
+        if (result.Ok)
         {
             lock (_lock) _records.RemoveAll(x => x.Id == r.Id);
             Save();
-            AppServices.Log.Success(Loc.T("Vraćanje"), Loc.T("{0}  (promena bila: {1})", result.Item2, r.Description));
+            AppServices.Log.Success(Loc.T("Vraćanje"), Loc.T("{0}  (promena bila: {1})", result.Message, r.Description));
         }
-        else AppServices.Log.Error(Loc.T("Vraćanje"), Loc.T("NIJE vraćeno: {0}  (promena: {1})", result.Item2, r.Description));
+        else AppServices.Log.Error(Loc.T("Vraćanje"), Loc.T("NIJE vraćeno: {0}  (promena: {1})", result.Message, r.Description));
         Changed?.Invoke();
         return result;
     }

@@ -124,12 +124,12 @@ public static class FpsService
         }
         // Najaktivnija swap chain je glavno okruženje koje igra koristi
         // trenutno; overlay i UI layeri imaju male zasebne chain adrese.
-        var sorted = times.Values.OrderByDescending(l => l.Count).FirstOrDefault();
+        var busiest = times.Values.OrderByDescending(l => l.Count).FirstOrDefault();
         // Fewer than 10 frames in the busiest chain, or no frames at all, count as no result.
-        if (sorted is not { Count: >= 10 })
+        if (busiest is not { Count: >= 10 })
             throw new InvalidDataException(Loc.T("Premalo frejmova za pouzdan rezultat. Igraj aktivno tokom merenja (ne u meniju na pauzi)."));
 
-        var slowest = sorted.OrderByDescending(x => x).ToList();
+        var slowest = busiest.OrderByDescending(x => x).ToList();
         double LowFps(double share)
         {
             // Average of the slowest share of frames; 1 % of 1500 frames is the slowest 15.
@@ -138,8 +138,8 @@ public static class FpsService
         }
         return new FpsResult
         {
-            Frames = sorted.Count,
-            AvgFps = sorted.Count * 1000.0 / sorted.Sum(),
+            Frames = busiest.Count,
+            AvgFps = busiest.Count * 1000.0 / busiest.Sum(),
             Low1 = LowFps(0.01),
             Low01 = LowFps(0.001),
             MaxFrameMs = slowest[0]

@@ -40,8 +40,8 @@ public sealed class FrameStats
             while (_stutterTimes.Count > 0 && _stutterTimes.Peek() < _clock - 10000) _stutterTimes.Dequeue();
             // Spikes pull the EMA with weight 0.02 and normal frames with 0.08, so one long frame
             // barely shifts the baseline; the first frame seeds it fully.
-            var s = _ema == 0 ? 1.0 : (frameMs > _ema * StutterRatio ? EmaSpikeWeight : EmaSmoothWeight);
-            _ema += (frameMs - _ema) * s;
+            var weight = _ema == 0 ? 1.0 : (frameMs > _ema * StutterRatio ? EmaSpikeWeight : EmaSmoothWeight);
+            _ema += (frameMs - _ema) * weight;
         }
     }
 

@@ -33,11 +33,11 @@ public sealed class GpuMonitor : IDisposable
     private readonly ulong _vramTotal;
     private bool _ok;
 
+    private const uint PDH_FMT_DOUBLE = 0x00000200;
     /// <summary>
     /// Without NOCAP100, PDH clamps values to 100, so the per-adapter sums in Sample would be cut
     /// off before their maximum is taken.
     /// </summary>
-    private const uint PDH_FMT_DOUBLE = 0x00000200;
     private const uint PDH_FMT_NOCAP100 = 0x00008000;
     /// <summary>
     /// Returned by the sizing call when the buffer is too small; here it is the expected answer to
@@ -100,7 +100,7 @@ public sealed class GpuMonitor : IDisposable
                 int physAt = name.IndexOf("_phys", luidAt, StringComparison.Ordinal);
                 string adapter = physAt > luidAt ? name[luidAt..physAt] : "";
                 // For example, two processes using the 3D engine at 30 and 25 percent on one
-                // adapter sum to 55, which can beat a lone Copy engine at 80 only if it is larger.
+                // adapter sum to 55 under one key; a Copy engine at 80 has a key of its own.
                 string key = $"{adapter}|{name[(typeAt + "engtype_".Length)..]}";
                 perGpu[key] = perGpu.GetValueOrDefault(key) + v;
             }

@@ -141,7 +141,7 @@ public sealed class ProcessScanner
     private List<AppGroup> BuildGroups(List<ProcInfo> list)
     {
         var (run, startup) = AppServices.Startup.Get();
-        var preGame = new HashSet<string>(AppServices.Settings.Data.PreGameList.ToList(), StringComparer.OrdinalIgnoreCase);
+        var preGame = new HashSet<string>(AppServices.Settings.Data.PreGameList, StringComparer.OrdinalIgnoreCase);
         var games = AppServices.Games;
 
         var groups = new List<AppGroup>();

@@ -94,7 +94,7 @@ public static class AppServices
             }
 
             // Oba foldera postoje: kopiraju se samo fajlovi koji su noviji od postojećih.
-            int kept = 0;
+            int copied = 0;
             foreach (var src in Directory.GetFiles(OldDataDir, "*", SearchOption.AllDirectories))
             {
                 var dst = Path.Combine(DataDir, Path.GetRelativePath(OldDataDir, src));
@@ -102,13 +102,13 @@ public static class AppServices
                 if (File.Exists(dst) && File.GetLastWriteTimeUtc(dst) >= File.GetLastWriteTimeUtc(src)) continue;
                 Directory.CreateDirectory(Path.GetDirectoryName(dst)!);
                 File.Copy(src, dst, overwrite: true);
-                kept++;
+                copied++;
             }
             // The old folder is deleted only after every copy succeeded; any exception leaves it
             // in place.
             Directory.Delete(OldDataDir, recursive: true);
             // Null means nothing needs logging.
-            return kept > 0 ? $"Podaci iz prethodne verzije su spojeni sa novim folderom ({kept} fajlova)." : null;
+            return copied > 0 ? $"Podaci iz prethodne verzije su spojeni sa novim folderom ({copied} fajlova)." : null;
         }
         catch (Exception ex) { return "Prenos starih podataka nije uspeo (stari folder je ostao netaknut): " + ex.Message; }
     }
