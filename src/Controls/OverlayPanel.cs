@@ -112,7 +112,7 @@ public sealed class OverlayPanel : Border
             _graph = null; _graphLine = null; _graphMax = null;
         }
 
-        _status = new TextBlock { FontSize = System.Math.Max(9, fs * 0.62), Foreground = new SolidColorBrush(Color.FromRgb(255, 182, 39)), TextWrapping = TextWrapping.Wrap, MaxWidth = 260, Margin = new Thickness(0, 4, 0, 0), Visibility = Visibility.Collapsed };
+        _status = new TextBlock { FontSize = System.Math.Max(9, fs * 0.62), Foreground = UiBrushes.Warning, TextWrapping = TextWrapping.Wrap, MaxWidth = 260, Margin = new Thickness(0, 4, 0, 0), Visibility = Visibility.Collapsed };
         root.Children.Add(_status);
 
         // If no metrics are selected, a hint is shown instead of an empty panel.

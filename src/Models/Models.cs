@@ -171,9 +171,9 @@ public static class UiBrushes
     /// </summary>
     static Brush Make(byte r, byte g, byte b)
     {
-        var b2 = new SolidColorBrush(Color.FromRgb(r, g, b));
-        b2.Freeze();
-        return b2;
+        var brush = new SolidColorBrush(Color.FromRgb(r, g, b));
+        brush.Freeze();
+        return brush;
     }
 
     public static readonly Brush Success = Make(0x2B, 0xD9, 0x9F);

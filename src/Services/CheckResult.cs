@@ -1,8 +1,8 @@
 namespace Lorvavo.Services;
 
 /// <summary>
-/// One line of a prepper's scan. The same shape from every code — the catalogue lists these,
-/// never knows which code produced them.
+/// One line of the system check. Every check yields the same shape, so CheckView lists these
+/// without knowing which check produced them.
 /// </summary>
 public sealed class CheckResult
 {
@@ -16,15 +16,15 @@ public sealed class CheckResult
     /// <summary>The offered fix's button, when there is one.</summary>
     public string? FixLabel { get; init; }
     /// <summary>The fix, as a function: performs it and says whether it's done. <c>null</c> for
-    /// every line this codebase can't or won't change by itself.</summary>
-    public Func<(bool Ok, string Message, Func<(bool Ok, string)> Then)>? Fix { get; init; }
+    /// every line the app can't or won't change by itself.</summary>
+    public Func<(bool Ok, string Message, Func<(bool Ok, string)> Undo)>? Fix { get; init; }
     /// <summary>An outside page for the line, as a link.</summary>
     public string? LinkLabel { get; init; }
     /// <summary>
     /// Link and LinkLabel are independent properties; nothing here ties one to the other.
     /// </summary>
     public string? Link { get; init; }
-    /// <summary>The control to bring to the top when the user follows Details into code — a
-    /// section's x:Name.</summary>
+    /// <summary>The page that LinkLabel's button opens, as a MainWindow.NavigateTo key such as
+    /// "maintenance".</summary>
     public string? Navigate { get; init; }
 }

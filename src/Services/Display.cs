@@ -124,7 +124,7 @@ public static class Display
     /// vraća na Hz od pre promene; kad je <paramref name="restoring"/> true, ovo je samo to
     /// vraćanje, pa nema novog „Vrati”.
     /// </summary>
-    public static (bool Ok, string Message, Func<(bool Ok, string)>? undo) SetRefresh(DisplayInfo d, int hz, bool restoring)
+    public static (bool Ok, string Message, Func<(bool Ok, string)>? Undo) SetRefresh(DisplayInfo d, int hz, bool restoring)
     {
         var dm = NewMode();
         if (!EnumDisplaySettings(d.DeviceName, ENUM_CURRENT_SETTINGS, ref dm))

@@ -10,7 +10,7 @@ public readonly record struct GpuSample(
     /// <summary>
     /// Zero total means no VRAM info; percent is 0 instead of dividing by zero.
     /// </summary>
-    public double VramPercent => VramTotal == 0 ? 0 : (double)VramUsed * 100.0 / VramTotal;
+    public double VramPercent => VramTotal == 0 ? 0 : VramUsed * 100.0 / VramTotal;
     /// <summary>
     /// Divides by 2^30, so 2,147,483,648 bytes gives 2.0.
     /// </summary>

@@ -18,8 +18,7 @@ public sealed class WindowsGameModeService
     /// </summary>
     public (bool Enabled, bool Explicit) GetStatus()
     {
-        var v = ReadValue();
-        return v is int i ? (i != 0, true) : (true, false);
+        return ReadValue() is int i ? (i != 0, true) : (true, false);
     }
 
     private static int? ReadValue()

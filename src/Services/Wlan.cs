@@ -39,21 +39,21 @@ internal static class Wlan
 
     private const int AttrSsidLengthOffset = 520;
     private const int AttrSsidOffset = 524;
-    private const int AttrRssiOffset = 576;
+    private const int AttrSignalQualityOffset = 576;
 
     private const int OpcodeCurrentConnection = 7;   // wlan_intf_opcode_current_connection
-    private const int RpcSSuccess = 0;
+    private const int ErrorSuccess = 0;
 
     /// <summary>The current Wi-Fi connection (signal quality 0-100 + SSID), or nulls if not on Wi-Fi.</summary>
-    public static (int? Rssi, string? Ssid) Current()
+    public static (int? Signal, string? Ssid) Current()
     {
         var client = nint.Zero;
         var list = nint.Zero;
         try
         {
-            if (WlanOpenHandle(2, nint.Zero, out _, out client) != RpcSSuccess)
+            if (WlanOpenHandle(2, nint.Zero, out _, out client) != ErrorSuccess)
                 return (null, null);
-            if (WlanEnumInterfaces(client, nint.Zero, out list) != RpcSSuccess)
+            if (WlanEnumInterfaces(client, nint.Zero, out list) != ErrorSuccess)
                 return (null, null);
 
             var count = Marshal.ReadInt32(list, 0); // DWORD NumberOfItems at offset 0, followed by DWORD Index
@@ -68,7 +68,7 @@ internal static class Wlan
 
                 var guid = Marshal.PtrToStructure<Guid>(item);
                 if (WlanQueryInterface(client, ref guid, OpcodeCurrentConnection, nint.Zero,
-                        out _, out var data, out _) != RpcSSuccess)
+                        out _, out var data, out _) != ErrorSuccess)
                     continue;
 
                 // The per-interface buffer is freed whether the reads return a result or throw.
@@ -79,9 +79,9 @@ internal static class Wlan
                     var ssidLen = Math.Clamp(Marshal.ReadInt32(data, AttrSsidLengthOffset), 0, 32);
                     var ssidBytes = new byte[ssidLen];
                     Marshal.Copy(data + AttrSsidOffset, ssidBytes, 0, ssidLen);
-                    var rssi = Marshal.ReadInt32(data, AttrRssiOffset);
+                    var signal = Marshal.ReadInt32(data, AttrSignalQualityOffset);
                     // A quality outside 0-100 becomes null, but the SSID is still returned.
-                    return ((int?)(rssi is >= 0 and <= 100 ? rssi : null),
+                    return ((int?)(signal is >= 0 and <= 100 ? signal : null),
                         Encoding.UTF8.GetString(ssidBytes));
                 }
                 finally { WlanFreeMemory(data); }

@@ -13,11 +13,11 @@ public class ChangeTrackerTests : IDisposable
     [Fact]
     public void Add_merges_same_kind_keeps_original_and_Load_restores_all_but_priority()
     {
-        var plansA = Guid.NewGuid(); var plansB = Guid.NewGuid(); var plansC = Guid.NewGuid();
+        var planA = Guid.NewGuid(); var planB = Guid.NewGuid(); var planC = Guid.NewGuid();
         var t = new ChangeTracker(FilePath);
-        var first = t.Add(new ChangeRecord { Kind = ChangeKind.PowerPlan, OriginalPowerPlan = plansA, NewPowerPlan = plansB, Description = "A → B" });
+        var first = t.Add(new ChangeRecord { Kind = ChangeKind.PowerPlan, OriginalPowerPlan = planA, NewPowerPlan = planB, Description = "A → B" });
         // A second switch updates the same record: the original plan stays, so undo returns to A.
-        var second = t.Add(new ChangeRecord { Kind = ChangeKind.PowerPlan, OriginalPowerPlan = plansB, NewPowerPlan = plansC, Description = "B → C" });
+        var second = t.Add(new ChangeRecord { Kind = ChangeKind.PowerPlan, OriginalPowerPlan = planB, NewPowerPlan = planC, Description = "B → C" });
         var start = DateTime.Now.AddMinutes(-5);
         t.Add(new ChangeRecord { Kind = ChangeKind.ProcessPriority, Pid = 4242, ProcessStart = start, ProcessName = "game.exe", OriginalPriority = "Normal" });
         t.Add(new ChangeRecord { Kind = ChangeKind.ProcessPriority, Pid = 4242, ProcessStart = start, ProcessName = "game.exe", OriginalPriority = "Normal" });
@@ -26,7 +26,7 @@ public class ChangeTrackerTests : IDisposable
         Assert.Same(first, second);
         Assert.Equal(3, t.Records.Count);
         Assert.True(t.Contains(new ChangeRecord { Id = first.Id }));
-        Assert.Equal((plansA, plansC, "B → C"), (first.OriginalPowerPlan!.Value, first.NewPowerPlan!.Value, first.Description));
+        Assert.Equal((planA, planC, "B → C"), (first.OriginalPowerPlan!.Value, first.NewPowerPlan!.Value, first.Description));
 
         // Next start: priority records are dropped (the PID may belong to another process by then).
         var next = new ChangeTracker(FilePath);
@@ -34,7 +34,7 @@ public class ChangeTrackerTests : IDisposable
         Assert.True(next.LoadedFromPreviousSession);
         Assert.Equal(new[] { ChangeKind.PowerPlan, ChangeKind.WindowsGameMode }, next.Records.Select(r => r.Kind));
         var plan = next.Records[0];
-        Assert.Equal((first.Id, plansA, plansC, "B → C"), (plan.Id, plan.OriginalPowerPlan!.Value, plan.NewPowerPlan!.Value, plan.Description));
+        Assert.Equal((first.Id, planA, planC, "B → C"), (plan.Id, plan.OriginalPowerPlan!.Value, plan.NewPowerPlan!.Value, plan.Description));
         var gm = next.Records[1];
         Assert.Equal((true, 0, 1), (gm.GameModeValueExisted, gm.OriginalGameModeValue!.Value, gm.NewGameModeValue!.Value));
         // Load rewrote the file without them.
