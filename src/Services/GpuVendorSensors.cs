@@ -238,8 +238,8 @@ public sealed class GpuVendorSensors : IDisposable
         public GpuSensorSample Read()
         {
             // Povratni kod != 0 (`NVML_SUCCESS`) daje null umesto vrednosti, kao u AMD grani.
-            double? temp  = nvmlDeviceGetTemperature(_device, 0, out var t) == 0 ? (double?)t : null;
-            double? clock = nvmlDeviceGetClockInfo(_device, 0, out var c) == 0 ? (double?)c : null;
+            double? temp  = nvmlDeviceGetTemperature(_device, 0, out var t) == 0 ? t : null;
+            double? clock = nvmlDeviceGetClockInfo(_device, 0, out var c) == 0 ? c : null;
             // NVML gives no hot-spot here, so that field is always null on this path.
             return new GpuSensorSample(Plausible(temp, 1, 130), Plausible(clock, 1, 6000), null);
         }

@@ -81,7 +81,7 @@ internal static class Wlan
                     Marshal.Copy(data + AttrSsidOffset, ssidBytes, 0, ssidLen);
                     var signal = Marshal.ReadInt32(data, AttrSignalQualityOffset);
                     // A quality outside 0-100 becomes null, but the SSID is still returned.
-                    return ((int?)(signal is >= 0 and <= 100 ? signal : null),
+                    return (signal is >= 0 and <= 100 ? signal : null,
                         Encoding.UTF8.GetString(ssidBytes));
                 }
                 finally { WlanFreeMemory(data); }

@@ -605,12 +605,12 @@ namespace Lorvavo.Views
                 {
                     new("PING", before != null ? FormatMs(before.AvgMs, "0") : null, FormatMs(t.AvgMs, "0"),
                         before != null ? Change(before.AvgMs, t.AvgMs, "ms") : null,
-                        before != null ? t.AvgMs <= before.AvgMs : (bool?)null),
+                        before != null ? t.AvgMs <= before.AvgMs : null),
                     new("JITTER", before != null ? FormatMs(before.JitterMs, "0.0") : null, FormatMs(t.JitterMs, "0.0"),
                         before != null ? Change(before.JitterMs, t.JitterMs, "ms") : null,
-                        before != null ? t.JitterMs <= before.JitterMs : (bool?)null),
+                        before != null ? t.JitterMs <= before.JitterMs : null),
                     new(Loc.T("GUBITAK PAKETA"), before != null ? $"{before.LossPct:0.#}%" : null,
-                        $"{t.LossPct:0.#}%", null, before != null ? t.LossPct <= before.LossPct : (bool?)null),
+                        $"{t.LossPct:0.#}%", null, before != null ? t.LossPct <= before.LossPct : null),
                 },
                 Note = Loc.T("Ping do interneta (Cloudflare 1.1.1.1), {0} merenja.", t.Sent),
             };
