@@ -28,8 +28,8 @@ public partial class App : System.Windows.Application
             var cleanIdx = System.Array.IndexOf(e.Args, "--cleantest");
             try
             {
-                var ci = System.Array.IndexOf(e.Args, "--capturetest");
-                if (ci >= 0 && ci + 1 < e.Args.Length) await Services.SelfTest.LiveCaptureAsync(e.Args[i + 1], e.Args[ci + 1]);
+                var captureIdx = System.Array.IndexOf(e.Args, "--capturetest");
+                if (captureIdx >= 0 && captureIdx + 1 < e.Args.Length) await Services.SelfTest.LiveCaptureAsync(e.Args[i + 1], e.Args[captureIdx + 1]);
                 else if (e.Args.Contains("--sessiontest")) await Services.SelfTest.SessionPipelineAsync(e.Args[i + 1]);
                 else await Services.SelfTest.RunAsync(e.Args[i + 1], cleanIdx >= 0 && cleanIdx + 1 < e.Args.Length ? e.Args[cleanIdx + 1] : null);
             }
